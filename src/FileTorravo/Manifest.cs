@@ -57,7 +57,7 @@ namespace FileTorravo {
                 bool gueltig;
                 // Verification comes before any field is read, so every value checked below is
                 // covered by the signature.
-                using (RSA rsa = new RSACng()) {
+                using (RSA rsa = RSA.Create()) {
                     rsa.FromXmlString(pub);
                     gueltig = rsa.VerifyData(Encoding.UTF8.GetBytes(content), sig64, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
                 }

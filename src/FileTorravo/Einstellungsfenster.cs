@@ -1,0 +1,225 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+using ZenlaLia;
+
+namespace FileTorravo
+{
+    // Sprache, Design und Updatesuche. Jede Wahl gilt sofort und wird im Benutzerzweig
+    // gespeichert; was eine Richtlinie vorgibt, bleibt gesperrt.
+    internal class Einstellungsfenster : Dialogfenster
+    {
+        // Werte in der Reihenfolge der Segmente Hell, Dunkel, Wie Windows
+        private static readonly string[] SCHEMATA = { "hell", "dunkel", "auto" };
+
+        // Eine Wahl, die nicht gespeichert werden konnte, gilt bis zum Programmende und wird
+        // beim nächsten Öffnen wieder gezeigt; null heißt: es gilt das Gespeicherte.
+        private static string spracheOffen, schemaOffen;
+
+        private readonly Fenster fenster;
+        private readonly Zeile ueberSprache, ueberDesign, zuSprache, zuDesign, zuSuche, ergebnis;
+        private readonly Klappwahl sprache;
+        private readonly Segmente design;
+        private readonly CheckBox suche;
+        private readonly Label linie;
+        private readonly Knopf zu;
+        private readonly bool spracheFest, schemaFest, sucheFest;
+        // Deutscher Text nach der letzten Änderung: "", "Gespeichert" oder der Hinweis auf
+        // fehlende Schreibrechte
+        private string gespeichert = "";
+        private bool laedt;
+
+        public Einstellungsfenster(Fenster f) : base(Titel(Sprache.T("Einstellungen")), 480)
+        {
+            fenster = f;
+            double x = 140, b = B - x - 20, y = 16;
+
+            ueberSprache = Beschriftung("schwach", 12.5, 20, y + 6, x - 32, 20);
+            sprache = new Klappwahl();
+            sprache.Font = Thema.Schriftart(12.5f, false, false);
+            Bau.Platz(sprache, x, y, b, 32);
+            Controls.Add(sprache);
+            zuSprache = Beschriftung("leise", 11.5, x, y + 34, b, 18);
+            y += 62;
+
+            ueberDesign = Beschriftung("schwach", 12.5, 20, y + 6, x - 32, 20);
+            design = new Segmente();
+            design.Font = Thema.Schriftart(12.5f, false, false);
+            Bau.Platz(design, x, y, b, 32);
+            Controls.Add(design);
+            zuDesign = Beschriftung("leise", 11.5, x, y + 34, b, 18);
+            y += 62;
+
+            linie = new Label { AutoSize = false, Text = "" };
+            Bau.Platz(linie, 20, y, B - 40, 1);
+            Controls.Add(linie);
+            y += 13;
+
+            suche = new CheckBox { AutoSize = false, FlatStyle = FlatStyle.Flat, BackColor = Color.Transparent, UseMnemonic = false };
+            suche.Font = Thema.Schriftart(12.5f, false, false);
+            Bau.Rolle(suche, "text");
+            Bau.Platz(suche, 20, y, B - 40, 24);
+            Controls.Add(suche);
+            // Unter dem Text des Kästchens, nicht unter dem Kästchen
+            zuSuche = Beschriftung("leise", 11.5, 38, y + 24, B - 58, 18);
+            y += 50;
+
+            ergebnis = Beschriftung("leise", 11.5, 20, y, B - 40, 18);
+            y += 26;
+
+            zu = Fussknopf("", "normal", "", 0, 110, (_, _) => Close());
+
+            // Anfangswerte: die Vorgabe der Richtlinie, sonst das Gespeicherte
+            laedt = true;
+            string wert = Netz.Text("Sprache", out spracheFest);
+            if (!spracheFest && spracheOffen != null) wert = spracheOffen;
+            Beschrifte();
+            sprache.SelectedIndex = Sprache.Spalte(wert) + 1;
+            sprache.Enabled = !spracheFest;
+
+            wert = Netz.Text("Farbschema", out schemaFest);
+            if (!schemaFest && schemaOffen != null) wert = schemaOffen;
+            design.SelectedIndex = wert == "hell" ? 0 : wert == "dunkel" ? 1 : 2;
+            design.Enabled = !schemaFest;
+
+            sucheFest = Netz.Festgelegt("UpdatePruefung");
+            suche.Checked = Netz.Erlaubt("UpdatePruefung");
+            suche.Enabled = !sucheFest;
+            laedt = false;
+
+            sprache.SelectedIndexChanged += (_, _) => SpracheGewaehlt();
+            design.SelectedIndexChanged += (_, _) => DesignGewaehlt();
+            suche.CheckedChanged += (_, _) => SucheGewaehlt();
+
+            ZeigeHinweise();
+            Fertig(y, zu);
+            Farben();
+        }
+
+        private Zeile Beschriftung(string rolle, double px, double x, double y, double b, double h)
+        {
+            Zeile z = Bau.NeuText("", rolle, px, false);
+            Bau.Platz(z, x, y, b, h);
+            Controls.Add(z);
+            return z;
+        }
+
+        public void Beschrifte()
+        {
+            bool war = laedt;
+            laedt = true;
+            Text = Titel(Sprache.T("Einstellungen"));
+            ueberSprache.Text = Sprache.T("Sprache");
+            ueberDesign.Text = Sprache.T("Design");
+            sprache.AccessibleName = ueberSprache.Text;
+            design.AccessibleName = ueberDesign.Text;
+
+            // Die Namen der Sprachen stehen in ihrer eigenen Sprache; nur "Wie Windows" wird übersetzt
+            int s = sprache.SelectedIndex, d = design.SelectedIndex;
+            sprache.Items.Clear();
+            sprache.Items.Add(Sprache.T("Wie Windows"));
+            foreach (string n in Sprache.NAMEN) sprache.Items.Add(n);
+            design.Items.Clear();
+            design.Items.Add(Sprache.T("Hell"));
+            design.Items.Add(Sprache.T("Dunkel"));
+            design.Items.Add(Sprache.T("Wie Windows"));
+            if (s >= 0) sprache.SelectedIndex = s;
+            if (d >= 0) design.SelectedIndex = d;
+            sprache.Invalidate();
+            design.Invalidate();
+
+            suche.Text = Sprache.T("Einmal täglich nach einer neueren Version suchen");
+            zu.Text = Sprache.T("Schließen");
+            laedt = war;
+            ZeigeHinweise();
+        }
+
+        // Die Zeilen unter den Wahlen und das Ergebnis der letzten Änderung
+        private void ZeigeHinweise()
+        {
+            string fest = Sprache.T("Vom Administrator festgelegt");
+            zuSprache.Text = spracheFest ? fest : "";
+
+            string jetzt = design.SelectedIndex == 2
+                ? Sprache.T("Zurzeit {0}", Sprache.T(WindowsDunkel() ? "Dunkel" : "Hell")) : "";
+            zuDesign.Text = Verbinde(jetzt, schemaFest ? fest : "");
+
+            DateTime tag = Netz.Geprueft();
+            string zuletzt = tag == DateTime.MinValue ? Sprache.T("Noch nicht geprüft")
+                : tag == DateTime.Today ? Sprache.T("Zuletzt geprüft heute")
+                : Sprache.T("Zuletzt geprüft am {0}", tag.ToString("d", Sprache.Zahlen));
+            zuSuche.Text = Verbinde(zuletzt, sucheFest ? fest : "");
+            suche.AccessibleDescription = zuSuche.Text;
+
+            ergebnis.Text = Sprache.T(gespeichert);
+            Bau.Rolle(ergebnis, gespeichert == "Gespeichert" || gespeichert.Length == 0 ? "leise" : "warn");
+        }
+
+        private static string Verbinde(string a, string b)
+        {
+            return a.Length > 0 && b.Length > 0 ? a + " · " + b : a + b;
+        }
+
+        // Was "Wie Windows" gerade ergibt: AppsUseLightTheme = 0 heißt dunkel
+        private static bool WindowsDunkel()
+        {
+            try
+            {
+                object v = Microsoft.Win32.Registry.GetValue(
+                    "HKEY_CURRENT_USER\\Software\\Microsoft\\Windows\\CurrentVersion\\Themes\\Personalize",
+                    "AppsUseLightTheme", null);
+                return v is int && (int)v == 0;
+            }
+            catch { return false; }
+        }
+
+        private void Merke(bool ok)
+        {
+            gespeichert = ok ? "Gespeichert" : "Nicht gespeichert (keine Schreibrechte) · gilt bis zum Schließen";
+        }
+
+        private void SpracheGewaehlt()
+        {
+            if (laedt || sprache.SelectedIndex < 0) return;
+            string wert = sprache.SelectedIndex == 0 ? "auto" : Sprache.CODES[sprache.SelectedIndex - 1];
+            bool ok = Netz.Waehle("Sprache", wert);
+            spracheOffen = ok ? null : wert;
+            Merke(ok);
+            // Fenster beschriftet danach auch diesen Dialog neu
+            fenster.WaehleSprache(wert);
+            ZeigeHinweise();
+        }
+
+        private void DesignGewaehlt()
+        {
+            if (laedt || design.SelectedIndex < 0) return;
+            string wert = SCHEMATA[design.SelectedIndex];
+            bool ok = Netz.Waehle("Farbschema", wert);
+            schemaOffen = ok ? null : wert;
+            Merke(ok);
+            fenster.WaehleFarbschema(wert);
+            ZeigeHinweise();
+        }
+
+        private void SucheGewaehlt()
+        {
+            if (laedt) return;
+            Merke(Netz.Waehle("UpdatePruefung", suche.Checked));
+            fenster.UpdateSucheGeaendert();
+            ZeigeHinweise();
+        }
+
+        public override void Umfaerben()
+        {
+            base.Umfaerben();
+            Farben();
+        }
+
+        // Was Thema.Faerbe nicht kennt: die Trennlinie und der Rand des Kästchens
+        private void Farben()
+        {
+            linie.BackColor = Thema.Trenner;
+            suche.FlatAppearance.BorderColor = Thema.FeldRandStark;
+        }
+    }
+}
