@@ -11,6 +11,6 @@ alles:
 test: alles
 	dotnet build tests/Tests.csproj
 	cp stubs/*.so stubs/FileTorravo.exe.config $(TESTS)/
-	xvfb-run -a -s "-screen 0 1600x1200x24" mono $(XUNIT) $(TESTS)/Tests.dll
+	xvfb-run -a -s "-screen 0 1600x1200x24" mono $(XUNIT) $(TESTS)/Tests.dll -noshadow
 
 .PHONY: alles test

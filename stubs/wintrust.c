@@ -6,6 +6,7 @@
  * Anbieterdaten (WTHelperProvDataFromStateData, WTHelperGetProvSignerFromChain). Eine
  * Katalogdatenbank gibt es hier nicht: die Katalogsuche (CryptCATAdmin*) findet keinen Katalog.
  * Strukturen im Layout von wintrust.h/mscat.h für 64 Bit (DWORD = uint32_t). */
+#define _GNU_SOURCE
 #include <errno.h>
 #include <fcntl.h>
 #include <spawn.h>
@@ -13,6 +14,7 @@
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <sys/mman.h>
 #include <sys/wait.h>
 #include <time.h>
 #include <unistd.h>
@@ -138,15 +140,14 @@ static FILETIME_ Dateizeit(time_t t)
 	return z;
 }
 
-/* Die CA-Dateien als eine Datei für osslsigncode (es nimmt nur ein -CAfile); ohne Variable die
- * System-CA-Datei selbst. */
-static int CaDatei(char *name, size_t platz)
+/* Die CA-Dateien als eine Datei für osslsigncode (es nimmt nur ein -CAfile): im Speicher
+ * (memfd), dem Kindprozess als fd 3 gegeben; -1 ohne Variable, dann gilt die System-CA-Datei. */
+static int CaDatei(void)
 {
 	const char *zusatz = getenv(CA_VARIABLE);
-	if (!zusatz || !*zusatz) { snprintf(name, platz, "%s", SYSTEM_CA); return 0; }
-	snprintf(name, platz, "/tmp/filetorravo-ca-XXXXXX");
-	int fd = mkstemp(name);
-	if (fd < 0) { snprintf(name, platz, "%s", SYSTEM_CA); return 0; }
+	if (!zusatz || !*zusatz) return -1;
+	int fd = memfd_create("filetorravo-ca", MFD_CLOEXEC);
+	if (fd < 0) return -1;
 	const char *quellen[2] = { SYSTEM_CA, zusatz };
 	char puffer[65536];
 	for (int i = 0; i < 2; i++)
@@ -158,13 +159,13 @@ static int CaDatei(char *name, size_t platz)
 		if (write(fd, "\n", 1) < 0) { }
 		fclose(q);
 	}
-	close(fd);
-	return 1;
+	return fd;
 }
 
 /* osslsigncode verify laufen lassen; Standard- und Fehlerausgabe zusammen, NUL-terminiert. */
-static char *Osslsigncode(const char *datei, const char *katalog, const char *ca)
+static char *Osslsigncode(const char *datei, const char *katalog, int cafd)
 {
+	const char *ca = cafd < 0 ? SYSTEM_CA : "/dev/fd/3";
 	const char *arg[20];
 	int n = 0, rohr[2];
 	arg[n++] = "osslsigncode"; arg[n++] = "verify"; arg[n++] = "-in"; arg[n++] = datei;
@@ -176,6 +177,7 @@ static char *Osslsigncode(const char *datei, const char *katalog, const char *ca
 	posix_spawn_file_actions_t fa;
 	posix_spawn_file_actions_init(&fa);
 	posix_spawn_file_actions_addopen(&fa, 0, "/dev/null", O_RDONLY, 0);
+	if (cafd >= 0) posix_spawn_file_actions_adddup2(&fa, cafd, 3);
 	posix_spawn_file_actions_adddup2(&fa, rohr[1], 1);
 	posix_spawn_file_actions_adddup2(&fa, rohr[1], 2);
 	posix_spawn_file_actions_addclose(&fa, rohr[0]);
@@ -367,10 +369,9 @@ int32_t WinVerifyTrust(void *fenster, const void *aktion, WINTRUST_DATA *d)
 	else
 	{
 		close(fd);
-		char ca[64];
-		int temporaer = CaDatei(ca, sizeof ca);
+		int ca = CaDatei();
 		char *ausgabe = Osslsigncode(datei, katalog, ca);
-		if (temporaer) unlink(ca);
+		if (ca >= 0) close(ca);
 		code = ausgabe ? Urteil(ausgabe) : TRUST_E_FAIL;
 		if (code == 0)
 		{

@@ -20,19 +20,20 @@ namespace FileTorravo
         private readonly Zeile ueberSprache, ueberDesign, zuSprache, zuDesign, zuSuche, ergebnis;
         private readonly Klappwahl sprache;
         private readonly Segmente design;
-        private readonly CheckBox suche;
+        private readonly Kaestchen suche;
         private readonly Label linie;
         private readonly Knopf zu;
         private readonly bool spracheFest, schemaFest, sucheFest;
         // Deutscher Text nach der letzten Änderung: "", "Gespeichert" oder der Hinweis auf
         // fehlende Schreibrechte
         private string gespeichert = "";
+        // Während Beschrifte die Einträge neu füllt, gilt kein Wechsel als Wahl
         private bool laedt;
 
-        public Einstellungsfenster(Fenster f) : base(Titel(Sprache.T("Einstellungen")), 480)
+        public Einstellungsfenster(Fenster f) : base(Titel(Sprache.T("Einstellungen")), 500)
         {
             fenster = f;
-            double x = 140, b = B - x - 20, y = 16;
+            double x = 120, b = B - x - 20, y = 16;
 
             ueberSprache = Beschriftung("schwach", 12.5, 20, y + 6, x - 32, 20);
             sprache = new Klappwahl();
@@ -55,13 +56,12 @@ namespace FileTorravo
             Controls.Add(linie);
             y += 13;
 
-            suche = new CheckBox { AutoSize = false, FlatStyle = FlatStyle.Flat, BackColor = Color.Transparent, UseMnemonic = false };
+            suche = new Kaestchen();
             suche.Font = Thema.Schriftart(12.5f, false, false);
-            Bau.Rolle(suche, "text");
-            Bau.Platz(suche, 20, y, B - 40, 24);
+            Bau.Platz(suche, 18, y, B - 38, 24);
             Controls.Add(suche);
             // Unter dem Text des Kästchens, nicht unter dem Kästchen
-            zuSuche = Beschriftung("leise", 11.5, 38, y + 24, B - 58, 18);
+            zuSuche = Beschriftung("leise", 11.5, 18 + Kaestchen.TEXT, y + 24, B - 38 - Kaestchen.TEXT, 18);
             y += 50;
 
             ergebnis = Beschriftung("leise", 11.5, 20, y, B - 40, 18);
@@ -69,8 +69,8 @@ namespace FileTorravo
 
             zu = Fussknopf("", "normal", "", 0, 110, (_, _) => Close());
 
-            // Anfangswerte: die Vorgabe der Richtlinie, sonst das Gespeicherte
-            laedt = true;
+            // Anfangswerte: die Vorgabe der Richtlinie, sonst das Gespeicherte; die Ereignisse
+            // hängen erst danach an, damit nichts davon als Wahl gilt
             string wert = Netz.Text("Sprache", out spracheFest);
             if (!spracheFest && spracheOffen != null) wert = spracheOffen;
             Beschrifte();
@@ -85,7 +85,6 @@ namespace FileTorravo
             sucheFest = Netz.Festgelegt("UpdatePruefung");
             suche.Checked = Netz.Erlaubt("UpdatePruefung");
             suche.Enabled = !sucheFest;
-            laedt = false;
 
             sprache.SelectedIndexChanged += (_, _) => SpracheGewaehlt();
             design.SelectedIndexChanged += (_, _) => DesignGewaehlt();
@@ -93,7 +92,7 @@ namespace FileTorravo
 
             ZeigeHinweise();
             Fertig(y, zu);
-            Farben();
+            linie.BackColor = Thema.Trenner;
         }
 
         private Zeile Beschriftung(string rolle, double px, double x, double y, double b, double h)
@@ -212,14 +211,67 @@ namespace FileTorravo
         public override void Umfaerben()
         {
             base.Umfaerben();
-            Farben();
+            linie.BackColor = Thema.Trenner;
         }
 
-        // Was Thema.Faerbe nicht kennt: die Trennlinie und der Rand des Kästchens
-        private void Farben()
+        // Ein Kästchen in den Farben des Baukastens und mitskaliert; das von Windows Forms
+        // bliebe in jedem Design hell und bei jedem Maßstab gleich klein.
+        private sealed class Kaestchen : CheckBox
         {
-            linie.BackColor = Thema.Trenner;
-            suche.FlatAppearance.BorderColor = Thema.FeldRandStark;
+            // Seite des Kästchens und Beginn des Texts (ungeskaliert)
+            private const float SEITE = 18;
+            public const double TEXT = 28;
+            private bool ueber;
+
+            public Kaestchen()
+            {
+                SetStyle(ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint
+                    | ControlStyles.OptimizedDoubleBuffer | ControlStyles.ResizeRedraw, true);
+                AutoSize = false;
+                UseMnemonic = false;
+            }
+
+            protected override void OnMouseEnter(EventArgs e) { base.OnMouseEnter(e); ueber = true; Invalidate(); }
+            protected override void OnMouseLeave(EventArgs e) { base.OnMouseLeave(e); ueber = false; Invalidate(); }
+            protected override void OnCheckedChanged(EventArgs e) { base.OnCheckedChanged(e); Invalidate(); }
+            protected override void OnEnabledChanged(EventArgs e) { base.OnEnabledChanged(e); Invalidate(); }
+
+            protected override void OnPaint(PaintEventArgs e)
+            {
+                Graphics g = e.Graphics;
+                Color grund = Thema.Grund(this);
+                using (SolidBrush pinsel = new SolidBrush(grund)) g.FillRectangle(pinsel, ClientRectangle);
+                Thema.Glatt(g);
+                float k = Thema.F(SEITE), radius = Thema.F(4);
+                // Links Raum für den Fokusrahmen
+                RectangleF r = new RectangleF(Thema.F(2) + 0.5f, (Height - k) / 2f + 0.5f, k - 1, k - 1);
+                if (Checked)
+                {
+                    Thema.Fuelle(g, r, radius, Enabled ? Thema.Akzent : Sperre.Flaeche(Thema.Akzent, grund));
+                    using (Pen stift = new Pen(Enabled ? Thema.AufAkzent : Sperre.Schrift(Thema.AufAkzent, grund), Thema.F(1.8f)))
+                    {
+                        stift.StartCap = stift.EndCap = System.Drawing.Drawing2D.LineCap.Round;
+                        stift.LineJoin = System.Drawing.Drawing2D.LineJoin.Round;
+                        g.DrawLines(stift, new[]
+                        {
+                            new PointF(r.X + r.Width * 0.25f, r.Y + r.Height * 0.52f),
+                            new PointF(r.X + r.Width * 0.43f, r.Y + r.Height * 0.7f),
+                            new PointF(r.X + r.Width * 0.76f, r.Y + r.Height * 0.32f)
+                        });
+                    }
+                }
+                else
+                {
+                    Color feld = !Enabled ? Sperre.Flaeche(Thema.Feld, grund) : ueber ? Thema.FeldHover : Thema.Feld;
+                    Thema.Fuelle(g, r, radius, feld);
+                    Thema.Umriss(g, r, radius, Enabled ? Thema.FeldRandStark : Sperre.Flaeche(Thema.FeldRand, grund), 1);
+                }
+                if (Focused && ShowFocusCues) Sperre.Fokus(g, RectangleF.Inflate(r, Thema.F(2), Thema.F(2)), radius + Thema.F(2));
+                g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.None;
+                int x = Thema.S((float)TEXT);
+                Thema.Schreibe(g, Text, Font, new Rectangle(x, 0, Math.Max(1, Width - x), Height),
+                    Enabled ? Thema.Text : Sperre.Schrift(Thema.Text, grund), false, false);
+            }
         }
     }
 }

@@ -2492,7 +2492,7 @@ namespace FileTorravo
                     }
                     finally { d.Dispose(); }
                 }
-                else Bildschuss.Speichere(this, aufruf.Bild);
+                else { Bildschuss.Warte(); Bildschuss.Speichere(this, aufruf.Bild); }
             }
             Close();
         }

@@ -10,7 +10,7 @@ namespace ZenlaLia
 	public class Knopf:Button
 	{
 		string art="normal",bild="";
-		bool ueber,gedrueckt;
+		bool ueber,gedrueckt,leer;
 
 		public Knopf()
 		{
@@ -30,6 +30,23 @@ namespace ZenlaLia
 			if(e.Button==MouseButtons.Left){gedrueckt=true;Invalidate();}
 		}
 		protected override void OnMouseUp(MouseEventArgs e){base.OnMouseUp(e);gedrueckt=false;Invalidate();}
+
+		// Die Leertaste klickt beim Loslassen nur, wenn sie hier auch gedrückt wurde; Mono klickt
+		// sonst auch, wenn der Druck einem anderen Baustein galt, der dieses Fenster geöffnet hat.
+		protected override void OnKeyDown(KeyEventArgs e)
+		{
+			if(e.KeyCode==Keys.Space)leer=true;
+			base.OnKeyDown(e);
+		}
+
+		protected override void OnKeyUp(KeyEventArgs e)
+		{
+			if(e.KeyCode==Keys.Space&&!leer){e.Handled=true;return;}
+			if(e.KeyCode==Keys.Space)leer=false;
+			base.OnKeyUp(e);
+		}
+
+		protected override void OnLostFocus(EventArgs e){base.OnLostFocus(e);leer=false;}
 
 		protected override void OnPaint(PaintEventArgs e)
 		{

@@ -25,6 +25,10 @@ namespace ZenlaLia
 		static extern int ReleaseDC(IntPtr hwnd,IntPtr dc);
 		[DllImport("user32.dll")]
 		static extern bool RedrawWindow(IntPtr hwnd,IntPtr rect,IntPtr region,uint flags);
+		[DllImport("user32.dll")]
+		static extern bool HideCaret(IntPtr hwnd);
+		[DllImport("user32.dll")]
+		static extern bool ShowCaret(IntPtr hwnd);
 
 		public Textfeld()
 		{
@@ -245,9 +249,30 @@ namespace ZenlaLia
 		{
 			Color c=betont?Thema.Akzent:Thema.Text3;
 			if(!Enabled)c=Sperre.Schrift(c,BackColor);
-			using(Graphics g=CreateGraphics())
-				TextRenderer.DrawText(g,platzhalter,platzSchrift??Font,ClientRectangle,c,TextFormatFlags.VerticalCenter
-					|TextFormatFlags.SingleLine|TextFormatFlags.EndEllipsis|TextFormatFlags.NoPrefix);
+			// Auf frischem Grund, da ein Neuzeichnen nur eines Teils des Felds ihn sonst über sich
+			// selbst fallen ließe; die Schreibmarke ist dabei versteckt, sonst bliebe ihr Strich stehen.
+			bool marke=!Xplat.Da||Xplat.Marke(Handle);
+			if(marke)Marke(false);
+			try
+			{
+				using(Graphics g=CreateGraphics())
+				using(SolidBrush b=new SolidBrush(BackColor))
+				{
+					g.FillRectangle(b,ClientRectangle);
+					TextRenderer.DrawText(g,platzhalter,platzSchrift??Font,ClientRectangle,c,TextFormatFlags.VerticalCenter
+						|TextFormatFlags.SingleLine|TextFormatFlags.EndEllipsis|TextFormatFlags.NoPrefix);
+				}
+			}
+			finally{if(marke)Marke(true);}
+		}
+
+		// Schreibmarke verstecken bzw. wieder zeigen; unter Windows ohne eigene Marke wirkungslos,
+		// unter Mono nur für eine gezeigte Marke gerufen.
+		void Marke(bool an)
+		{
+			if(Xplat.Da)Xplat.Rufe("CaretVisible",Handle,an);
+			else if(an)ShowCaret(Handle);
+			else HideCaret(Handle);
 		}
 
 		// Was Windows über user32 gibt, holt sich das Feld unter Mono aus dessen Fenstersystem
@@ -267,6 +292,23 @@ namespace ZenlaLia
 			{
 				MethodInfo mi=M(name);
 				if(mi!=null)mi.Invoke(null,new object[]{hwnd});
+			}
+
+			public static void Rufe(string name,IntPtr hwnd,bool wert)
+			{
+				MethodInfo mi=M(name);
+				if(mi!=null)mi.Invoke(null,new object[]{hwnd,wert});
+			}
+
+			// Ob die Schreibmarke gerade in diesem Fenster gezeigt wird (XplatUIX11.Caret).
+			public static bool Marke(IntPtr hwnd)
+			{
+				Type x=typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUIX11");
+				FieldInfo f=x==null?null:x.GetField("Caret",BindingFlags.NonPublic|BindingFlags.Static);
+				object c=f==null?null:f.GetValue(null);
+				if(c==null)return false;
+				BindingFlags b=BindingFlags.NonPublic|BindingFlags.Public|BindingFlags.Instance;
+				return (IntPtr)c.GetType().GetField("Hwnd",b).GetValue(c)==hwnd&&(bool)c.GetType().GetField("Visible",b).GetValue(c);
 			}
 
 			// Zeichenfläche über dem ganzen Fenster für den Nichtclientbereich.

@@ -8,7 +8,7 @@ namespace ZenlaLia
 	// Leertaste lösen ihn aus. Ein inaktiver Verweis ist schlichter Text ohne Klick.
 	public class Verweis:Label
 	{
-		bool aktiv=true,ueber;
+		bool aktiv=true,ueber,leer;
 		string tipp="";
 
 		public Verweis()
@@ -50,20 +50,29 @@ namespace ZenlaLia
 			return k==Keys.Space||k==Keys.Enter||base.IsInputKey(k);
 		}
 
+		// Eingabe löst beim Drücken aus, die Leertaste wie bei Schaltflächen erst beim Loslassen,
+		// und nur, wenn sie hier gedrückt wurde: sonst schlösse das Loslassen gleich den Knopf
+		// eines Fensters, das der Druck geöffnet hat.
 		protected override void OnKeyDown(KeyEventArgs e)
 		{
 			base.OnKeyDown(e);
-			if(e.KeyCode==Keys.Space||e.KeyCode==Keys.Enter)
-			{
-				e.Handled=true;
-				OnClick(EventArgs.Empty);
-			}
+			if(e.KeyCode==Keys.Space){leer=true;e.Handled=true;}
+			else if(e.KeyCode==Keys.Enter){e.Handled=true;OnClick(EventArgs.Empty);}
+		}
+
+		protected override void OnKeyUp(KeyEventArgs e)
+		{
+			base.OnKeyUp(e);
+			if(e.KeyCode!=Keys.Space||!leer)return;
+			leer=false;
+			e.Handled=true;
+			OnClick(EventArgs.Empty);
 		}
 
 		protected override void OnMouseEnter(EventArgs e){base.OnMouseEnter(e);ueber=true;Invalidate();}
 		protected override void OnMouseLeave(EventArgs e){base.OnMouseLeave(e);ueber=false;Invalidate();}
 		protected override void OnGotFocus(EventArgs e){base.OnGotFocus(e);Invalidate();}
-		protected override void OnLostFocus(EventArgs e){base.OnLostFocus(e);Invalidate();}
+		protected override void OnLostFocus(EventArgs e){base.OnLostFocus(e);leer=false;Invalidate();}
 
 		protected override void OnPaint(PaintEventArgs e)
 		{
