@@ -140,7 +140,7 @@ namespace FileTorravo
             zuSprache.Text = spracheFest ? fest : "";
 
             string jetzt = design.SelectedIndex == 2
-                ? Sprache.T("Zurzeit {0}", Sprache.T(WindowsDunkel() ? "Dunkel" : "Hell")) : "";
+                ? Sprache.T("Zurzeit {0}", Sprache.T(Fenster.SystemDunkel() ? "Dunkel" : "Hell")) : "";
             zuDesign.Text = Verbinde(jetzt, schemaFest ? fest : "");
 
             DateTime tag = Netz.Geprueft();
@@ -157,19 +157,6 @@ namespace FileTorravo
         private static string Verbinde(string a, string b)
         {
             return a.Length > 0 && b.Length > 0 ? a + " · " + b : a + b;
-        }
-
-        // Was "Wie Windows" gerade ergibt: AppsUseLightTheme = 0 heißt dunkel
-        private static bool WindowsDunkel()
-        {
-            try
-            {
-                object v = Microsoft.Win32.Registry.GetValue(
-                    "HKEY_CURRENT_USER\\Software\\Microsoft\\Windows\\CurrentVersion\\Themes\\Personalize",
-                    "AppsUseLightTheme", null);
-                return v is int && (int)v == 0;
-            }
-            catch { return false; }
         }
 
         private void Merke(bool ok)

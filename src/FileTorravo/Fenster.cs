@@ -257,7 +257,7 @@ namespace FileTorravo
         };
 
         // Systemdesign aus der Registrierung
-        private static bool SystemDunkel()
+        internal static bool SystemDunkel()
         {
             try
             {
