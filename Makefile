@@ -6,11 +6,11 @@ TESTS = tests/bin/Debug
 alles:
 	$(MAKE) -C stubs
 	dotnet build src/FileTorravo.csproj
-	for z in $(PROGRAMM) $(if $(wildcard tests/Tests.csproj),$(TESTS)); do mkdir -p $$z && cp stubs/*.so stubs/FileTorravo.exe.config $$z/; done
+	cp --remove-destination stubs/*.so stubs/FileTorravo.exe.config $(PROGRAMM)/
 
 test: alles
 	dotnet build tests/Tests.csproj
-	cp stubs/*.so stubs/FileTorravo.exe.config $(TESTS)/
+	cp --remove-destination stubs/*.so stubs/FileTorravo.exe.config $(TESTS)/
 	xvfb-run -a -s "-screen 0 1600x1200x24" mono $(XUNIT) $(TESTS)/Tests.dll -noshadow
 
 .PHONY: alles test
