@@ -6,11 +6,11 @@ TESTS = tests/bin/Debug
 alles:
 	$(MAKE) -C stubs
 	dotnet build src/FileTorravo.csproj
-	cp --remove-destination stubs/*.so stubs/FileTorravo.exe.config $(PROGRAMM)/
+	cp --remove-destination stubs/*.so $(PROGRAMM)/
 
 test: alles
 	dotnet build tests/Tests.csproj
-	cp --remove-destination stubs/*.so stubs/FileTorravo.exe.config $(TESTS)/
+	cp --remove-destination stubs/*.so $(TESTS)/
 	xvfb-run -a -s "-screen 0 1600x1200x24" mono $(XUNIT) $(TESTS)/Tests.dll -noshadow
 
 .PHONY: alles test

@@ -40,6 +40,8 @@ namespace FileTorravo.Tests
         /// <summary>Startet das Programm unter Mono mit eigenem HOME (eigenes Register) und wartet.</summary>
         public static int Starte(out string ausgabe, params string[] args)
         {
+            // Geschlossene Fenster früherer Tests verlassen erst so den Bildschirm (Bildschuss liest ihn).
+            Application.DoEvents();
             string heim = Path.Combine(Ordner, "heim-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(heim);
             string[] alle = new string[args.Length + 1];
