@@ -50,24 +50,8 @@ namespace ZenlaLia
 			return k==Keys.Space||k==Keys.Enter||base.IsInputKey(k);
 		}
 
-		// Eingabe löst beim Drücken aus, die Leertaste wie bei Schaltflächen erst beim Loslassen,
-		// und nur, wenn sie hier gedrückt wurde: sonst schlösse das Loslassen gleich den Knopf
-		// eines Fensters, das der Druck geöffnet hat.
-		protected override void OnKeyDown(KeyEventArgs e)
-		{
-			base.OnKeyDown(e);
-			if(e.KeyCode==Keys.Space){leer=true;e.Handled=true;}
-			else if(e.KeyCode==Keys.Enter){e.Handled=true;OnClick(EventArgs.Empty);}
-		}
-
-		protected override void OnKeyUp(KeyEventArgs e)
-		{
-			base.OnKeyUp(e);
-			if(e.KeyCode!=Keys.Space||!leer)return;
-			leer=false;
-			e.Handled=true;
-			OnClick(EventArgs.Empty);
-		}
+		protected override void OnKeyDown(KeyEventArgs e){base.OnKeyDown(e);if(Zeichenknopf.Klickt(e,true,ref leer))OnClick(EventArgs.Empty);}
+		protected override void OnKeyUp(KeyEventArgs e){base.OnKeyUp(e);if(Zeichenknopf.Klickt(e,false,ref leer))OnClick(EventArgs.Empty);}
 
 		protected override void OnMouseEnter(EventArgs e){base.OnMouseEnter(e);ueber=true;Invalidate();}
 		protected override void OnMouseLeave(EventArgs e){base.OnMouseLeave(e);ueber=false;Invalidate();}

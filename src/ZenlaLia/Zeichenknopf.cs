@@ -54,22 +54,19 @@ namespace ZenlaLia
 
 		// Eingabe löst beim Drücken aus, die Leertaste wie bei Schaltflächen erst beim Loslassen,
 		// und nur, wenn sie hier gedrückt wurde: sonst schlösse das Loslassen gleich den Knopf
-		// eines Fensters, das der Druck geöffnet hat.
-		protected override void OnKeyDown(KeyEventArgs e)
+		// eines Fensters, das der Druck geöffnet hat. Auch für Verweis.
+		internal static bool Klickt(KeyEventArgs e,bool runter,ref bool leer)
 		{
-			base.OnKeyDown(e);
-			if(e.KeyCode==Keys.Space){leer=true;e.Handled=true;}
-			else if(e.KeyCode==Keys.Enter){e.Handled=true;OnClick(EventArgs.Empty);}
-		}
-
-		protected override void OnKeyUp(KeyEventArgs e)
-		{
-			base.OnKeyUp(e);
-			if(e.KeyCode!=Keys.Space||!leer)return;
+			if(runter&&e.KeyCode==Keys.Space){leer=true;e.Handled=true;return false;}
+			if(runter&&e.KeyCode==Keys.Enter){e.Handled=true;return true;}
+			if(runter||e.KeyCode!=Keys.Space||!leer)return false;
 			leer=false;
 			e.Handled=true;
-			OnClick(EventArgs.Empty);
+			return true;
 		}
+
+		protected override void OnKeyDown(KeyEventArgs e){base.OnKeyDown(e);if(Zeichenknopf.Klickt(e,true,ref leer))OnClick(EventArgs.Empty);}
+		protected override void OnKeyUp(KeyEventArgs e){base.OnKeyUp(e);if(Zeichenknopf.Klickt(e,false,ref leer))OnClick(EventArgs.Empty);}
 
 		protected override void OnMouseEnter(EventArgs e){base.OnMouseEnter(e);ueber=true;Invalidate();}
 		protected override void OnMouseLeave(EventArgs e){base.OnMouseLeave(e);ueber=false;gedrueckt=false;Invalidate();}
