@@ -113,10 +113,7 @@ namespace ZenlaLia
 		protected override void OnPaint(PaintEventArgs e)
 		{
 			Graphics g=e.Graphics;
-			Color n=Thema.Grund(this);
-			using(SolidBrush b=new SolidBrush(n))
-				g.FillRectangle(b,0,0,Width,Height);
-			Thema.Glatt(g);
+			Color n=Thema.Grundiere(g,this);
 			RectangleF r=new RectangleF(0.5f,0.5f,Width-1,Height-1);
 			Color f=Enabled?Thema.Feld:Sperre.Flaeche(Thema.Feld,n);
 			Thema.Fuelle(g,r,Thema.F(4),f);

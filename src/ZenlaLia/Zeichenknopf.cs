@@ -82,10 +82,7 @@ namespace ZenlaLia
 		protected override void OnPaint(PaintEventArgs e)
 		{
 			Graphics g=e.Graphics;
-			Color n=Thema.Grund(this);
-			using(SolidBrush b=new SolidBrush(n))
-				g.FillRectangle(b,0,0,Width,Height);
-			Thema.Glatt(g);
+			Color n=Thema.Grundiere(g,this);
 			RectangleF fl=new RectangleF(0.5f,0.5f,Width-1,Height-1);
 			bool an=Enabled&&!gesperrt;
 			// Gedrückt kräftiger hinterlegt als unter dem Zeiger.
