@@ -93,6 +93,11 @@ namespace FileTorravo.Tests
                 string datei = Material.Datei("signiert.exe");
                 using (Fenster f = Zeige(datei))
                 {
+                    // Rechtsklick zeigt das Menü des Fensters: Mono zeigte sein eigenes Menü (das die
+                    // Eigenschaft ContextMenu verbirgt) vor dem ContextMenuStrip
+                    Textfeld sha = Feld<Reihe[]>(f, "hashReihen")[2].Feld;
+                    Assert.Null(typeof(Control).GetField("context_menu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sha));
+                    Assert.Same(Feld<ContextMenuStrip>(f, "menue"), sha.ContextMenuStrip);
                     // SHA512 steht zweizeilig im Feld, kopiert wird der Wert ohne Umbruch
                     Feld<Reihe[]>(f, "hashReihen")[4].Kopie.PerformClick();
                     Assert.Equal(Summen(datei)[4], Clipboard.GetText());
@@ -156,16 +161,24 @@ namespace FileTorravo.Tests
         public void SperrstatusOnlinePruefen()
         {
             using (Register())
-            using (Fenster f = Zeige(Material.Datei("signiert.exe")))
+            using (new Sperrlistendienst())
             {
-                Knopf knopf = Feld<Knopf>(f, "btnSperrung");
-                Assert.True(knopf.Enabled);
-                knopf.PerformClick();
-                Assert.False(knopf.Enabled);
-                Assert.True(Material.Warte(() => Feld<Label>(f, "lblUnter").Text == "Sperrstatus online geprüft"));
-                string status = Feld<List<Reihe>>(f, "alle").Find(r => r.Titel == "Status").Wert;
-                Assert.StartsWith("Gültig (Valid), Sperrlage unbekannt (online, ", status);
-                Assert.True(knopf.Enabled);
+                // gelistet: erst online widerrufen, ohne Netz war die Sperrliste noch unbekannt
+                using (Fenster f = Zeige(Material.Datei("gesperrt.exe")))
+                {
+                    Assert.Equal("Gültig signiert von Gesperrte Firma, aber ohne Zeitstempel", Feld<Hinweis>(f, "aussage").Text);
+                    Online(f);
+                    Assert.Equal("Ungültig: Zertifikat widerrufen", Feld<Hinweis>(f, "aussage").Text);
+                    Assert.StartsWith("Zertifikat widerrufen (CERT_E_REVOKED) (online, ", Status(f));
+                }
+                // der nächste Start liest die abgelegte Sperrliste; nicht gelistet: nicht gesperrt
+                using (Fenster f = Zeige(Material.Datei("signiert.exe")))
+                {
+                    Assert.Contains(" · geprüft ohne Netz · Sperrliste vom ", Feld<ToolTip>(f, "tipp").GetToolTip(Feld<Hinweis>(f, "aussage")));
+                    Online(f);
+                    Assert.StartsWith("Gültig (Valid), nicht gesperrt (online, ", Status(f));
+                }
+                Assert.Equal(1, Material.Starte(out string aus, "-pruefe", Material.Datei("gesperrt.exe")));
             }
         }
 
@@ -344,6 +357,22 @@ namespace FileTorravo.Tests
         private static string Anders(string hex)
         {
             return (hex[0] == '0' ? "1" : "0") + hex.Substring(1);
+        }
+
+        // Sperrstatus online prüfen und auf das Ende warten
+        private static void Online(Fenster f)
+        {
+            Knopf knopf = Feld<Knopf>(f, "btnSperrung");
+            Assert.True(knopf.Enabled);
+            knopf.PerformClick();
+            Assert.False(knopf.Enabled);
+            Assert.True(Material.Warte(() => Feld<Label>(f, "lblUnter").Text == "Sperrstatus online geprüft"));
+            Assert.True(knopf.Enabled);
+        }
+
+        private static string Status(Fenster f)
+        {
+            return Feld<List<Reihe>>(f, "alle").Find(r => r.Titel == "Status").Wert;
         }
 
         /// <summary>Öffnet das Hauptfenster wie Programm.Main (echter Aufruf, deutsch) und wartet auf Prüfsummen und Signatur.</summary>

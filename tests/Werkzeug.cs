@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -16,6 +18,8 @@ namespace FileTorravo.Tests
     {
         private static string ordner;
         public static readonly string Programm = typeof(Fenster).Assembly.Location;
+        /// <summary>Der Port, unter dem die Blätter mit Sperrlistenpunkt ihre Sperrliste erwarten (Sperrlistendienst).</summary>
+        public static int Port;
 
         /// <summary>Der Ordner mit dem Material; beim ersten Aufruf erzeugt, die Test-Wurzel gilt danach als vertraut.</summary>
         public static string Ordner
@@ -25,7 +29,11 @@ namespace FileTorravo.Tests
                 if (ordner != null) return ordner;
                 string o = Path.Combine(Path.GetTempPath(), "torravo-test-" + Process.GetCurrentProcess().Id);
                 string skript = Path.Combine(Path.GetDirectoryName(Programm), "material.sh");
-                Lauf("sh", new[] { skript, o, Programm }, null, out string aus);
+                var frei = new TcpListener(IPAddress.Loopback, 0);
+                frei.Start();
+                Port = ((IPEndPoint)frei.LocalEndpoint).Port;
+                frei.Stop();
+                Lauf("sh", new[] { skript, o, Programm, Port.ToString() }, null, out string aus);
                 Assert.True(File.Exists(Path.Combine(o, "doppelt.exe")), "material.sh: " + aus);
                 Environment.SetEnvironmentVariable("FILETORRAVO_CA_DATEI", Path.Combine(o, "root.pem"));
                 return ordner = o;
@@ -77,6 +85,40 @@ namespace FileTorravo.Tests
                 Thread.Sleep(20);
             }
             return bis();
+        }
+    }
+
+    /// <summary>Stellt den Materialordner unter http://127.0.0.1:Port/ bereit (die Sperrliste root.crl)
+    /// und gibt der Sperrprüfung, auch in gestarteten Programmen, einen eigenen, leeren Zwischenspeicher.</summary>
+    internal sealed class Sperrlistendienst : IDisposable
+    {
+        private readonly HttpListener dienst = new HttpListener();
+        private readonly string alt = Environment.GetEnvironmentVariable("XDG_CACHE_HOME");
+
+        public Sperrlistendienst()
+        {
+            string ordner = Material.Ordner;
+            Environment.SetEnvironmentVariable("XDG_CACHE_HOME", Material.Neu(""));
+            dienst.Prefixes.Add("http://127.0.0.1:" + Material.Port + "/");
+            dienst.Start();
+            new Thread(delegate ()
+            {
+                while (dienst.IsListening)
+                {
+                    HttpListenerContext k;
+                    try { k = dienst.GetContext(); } catch { return; }
+                    string datei = Path.Combine(ordner, Path.GetFileName(k.Request.Url.AbsolutePath));
+                    if (File.Exists(datei)) { byte[] b = File.ReadAllBytes(datei); k.Response.OutputStream.Write(b, 0, b.Length); }
+                    else k.Response.StatusCode = 404;
+                    k.Response.Close();
+                }
+            }) { IsBackground = true }.Start();
+        }
+
+        public void Dispose()
+        {
+            dienst.Close();
+            Environment.SetEnvironmentVariable("XDG_CACHE_HOME", alt);
         }
     }
 

@@ -17,11 +17,5 @@ namespace ZenlaLia
 
 		// Immer die Leistenfarbe des Themas, auch nach einem Wechsel des Designs.
 		public override Color BackColor{get{return Thema.Leiste;}set{}}
-
-		protected override void OnPaint(PaintEventArgs e)
-		{
-			using(SolidBrush b=new SolidBrush(Thema.Leiste))
-				e.Graphics.FillRectangle(b,ClientRectangle);
-		}
 	}
 }

@@ -34,6 +34,9 @@ namespace ZenlaLia
 		{
 			BorderStyle=BorderStyle.None;
 			AutoSize=false;
+			// Monos TextBox trägt ein eigenes Bearbeiten-Menü, das vor dem ContextMenuStrip des
+			// Nutzers gezeigt würde.
+			if(Xplat.Da)ContextMenu=null;
 			Farben();
 		}
 
