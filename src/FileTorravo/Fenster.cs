@@ -980,6 +980,9 @@ namespace FileTorravo
         private Thread sperrThread;
         private long sperrBis;
         private Vertrauen sperrZiel;
+        // Die Online-Prüfung arbeitet auf einer Kopie; ihr Fehler steht im einzigen Feld von sperrFehler.
+        private Vertrauen sperrKopie;
+        private string[] sperrFehler;
         private Netz.Suche suche;
         private Netz.Stand gezeigt;
         private bool neuGesucht;
@@ -1545,14 +1548,21 @@ namespace FileTorravo
                 if (hilfe != null && !hilfe.IsDisposed) hilfe.ZeigeStand();
             }
             // An online check with no answer after 15 s is dropped; the thread keeps running in
-            // the background, but its result is only shown if Vt is still the same object.
+            // the background on its copy, which is taken over only if it ended in time without
+            // error and Vt is still the same object.
             if (sperrThread != null && (!sperrThread.IsAlive || uhr.ElapsedMilliseconds > sperrBis))
             {
                 bool fertig = !sperrThread.IsAlive;
+                string fehler = fertig ? sperrFehler[0] : null;
                 sperrThread = null;
                 // Shown again only if no new check has replaced the result in the meantime.
-                if (sigDa && sig != null && sig.Vt == sperrZiel) ZeigeSignatur();
-                Melde(Sprache.T(fertig ? "Sperrstatus online geprüft" : "Sperrstatus online: keine Antwort in 15 s"), 4000);
+                if (sigDa && sig != null && sig.Vt == sperrZiel)
+                {
+                    if (fertig && fehler == null) sig.Vt = sperrKopie;
+                    ZeigeSignatur();
+                }
+                Melde(fehler != null ? Sprache.T(AlsFehler(fehler))
+                    : Sprache.T(fertig ? "Sperrstatus online geprüft" : "Sperrstatus online: keine Antwort in 15 s"), 4000);
             }
             if (lauf != null && !hashGezeigt) Hashstand();
             if (pfadOk && !sigDa && sig.Sig != null && sig.Vt != null)
@@ -1679,7 +1689,7 @@ namespace FileTorravo
                         // would inflate the rate more than twentyfold.
                         string zeit = sek < 0.1 ? Sprache.T("{0} in unter 0,1 s", Menge(alles, -1))
                             : Sprache.T("{0} in {1} s", Menge(alles, -1), sek.ToString("N1", Sprache.Zahlen));
-                        return sek >= 0.05 && alles > 0 ? zeit + " · " + Menge(alles / sek, -1) + "/s" : zeit;
+                        return sek >= 0.1 && alles > 0 ? zeit + " · " + Menge(alles / sek, -1) + "/s" : zeit;
                     });
                     FussKnopf("Abbrechen", false);
 
@@ -2111,9 +2121,13 @@ namespace FileTorravo
             Melde(Sprache.T("Sperrstatus wird online geprüft…"), 15000);
             sperrZiel = v;
             sperrBis = uhr.ElapsedMilliseconds + 15000;
-            // Errors in the online check are swallowed; Takt only notices the thread ending or the
-            // timeout.
-            Thread th = new Thread(delegate () { try { Pruefer.SperrlageOnline(v); } catch { } }) { IsBackground = true, Name = "Sperrpruefung" };
+            // The check runs on a copy so that a thread past the timeout changes nothing shown; an
+            // error is kept for Takt, which reports it instead of success.
+            Vertrauen kopie = v.Kopie();
+            string[] fehler = new string[1];
+            sperrKopie = kopie;
+            sperrFehler = fehler;
+            Thread th = new Thread(delegate () { try { Pruefer.SperrlageOnline(kopie); } catch (Exception x) { fehler[0] = Fehlertext.Zu(x); } }) { IsBackground = true, Name = "Sperrpruefung" };
             sperrThread = th;
             th.Start();
         }

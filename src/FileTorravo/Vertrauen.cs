@@ -55,6 +55,13 @@ namespace FileTorravo {
         public Zertifikatsatz Satz;
 
         /// <summary>
+        /// Flache Kopie, auf der die Online-Sperrprüfung arbeitet.
+        /// </summary>
+        public Vertrauen Kopie() {
+            return (Vertrauen)MemberwiseClone();
+        }
+
+        /// <summary>
         /// Statuskennungen.
         /// </summary>
         public static readonly string[] STATUSKENNUNGEN = {
