@@ -131,7 +131,7 @@ namespace FileTorravo
             // Limited to 1 to 5, so a wrong parameter can neither shrink the window nor blow it
             // up.
             if (sk < 1) sk = 1;
-            if (sk > 5) sk = 5;
+            if (sk > Aufruf.GROESSTE_SKALIERUNG) sk = Aufruf.GROESSTE_SKALIERUNG;
             Thema.Faktor = (float)sk;
             bool dunkel = Dunkelwahl(a.Farbschema);
             SetzeFarben(dunkel);
@@ -272,9 +272,9 @@ namespace FileTorravo
         }
 
         // hell/dunkel kommt aus dem Aufruf oder der Vorgabe; sonst gilt das Systemdesign
-        private static bool Dunkelwahl(string aufruf)
+        private static bool Dunkelwahl(string farbschema)
         {
-            string code = aufruf;
+            string code = farbschema;
             if (code != "hell" && code != "dunkel")
             {
                 bool vorgegeben;
@@ -448,24 +448,24 @@ namespace FileTorravo
             leiste.Width = ZenlaLia.Thema.S((float)LEISTE);
 
             // Inhaltsfläche
-            Panel ct = new Panel();
-            ct.Dock = DockStyle.Fill;
-            ct.Size = new Size(ClientSize.Width - leiste.Width, ClientSize.Height);
-            Controls.Add(ct);
+            Panel inhalt = new Panel();
+            inhalt.Dock = DockStyle.Fill;
+            inhalt.Size = new Size(ClientSize.Width - leiste.Width, ClientSize.Height);
+            Controls.Add(inhalt);
             Controls.Add(leiste);
 
-            double pw = ct.Width / sk, ph = ct.Height / sk;
+            double pw = inhalt.Width / sk, ph = inhalt.Height / sk;
 
             // Zahnradknopf unten auf der Leiste
             btnEinstellungen = new Leistenknopf();
             btnEinstellungen.Glyphe = '\uE713';
             btnEinstellungen.Bild = "konfig";
-            Fussplan fu0 = PlaneFuss(FH, SP, BP, KA);
+            Fussplan fussplan = PlaneFuss(FH, SP, BP, KA);
             ZenlaLia.Bau.Platz(btnEinstellungen, (LEISTE - MODUS_HOEHE) / 2, 0,
                 MODUS_HOEHE, MODUS_HOEHE);
-            btnEinstellungen.Top = leiste.ClientSize.Height - ZenlaLia.Thema.S((float)(MODUS_HOEHE + fu0.ZahnradRand));
+            btnEinstellungen.Top = leiste.ClientSize.Height - ZenlaLia.Thema.S((float)(MODUS_HOEHE + fussplan.ZahnradRand));
             btnEinstellungen.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
-            leiste.Unten = (float)fu0.SchriftUnten;
+            leiste.Unten = (float)fussplan.SchriftUnten;
             btnEinstellungen.Click += delegate { OeffneEinstellungen(); };
             leiste.Controls.Add(btnEinstellungen);
 
@@ -488,48 +488,48 @@ namespace FileTorravo
 
             // Rollfeld über dem Fuss
             rollfeld = new Rollfeld();
-            ZenlaLia.Bau.Platz(rollfeld, 0, 0, pw, ph - fu0.Hoehe);
+            ZenlaLia.Bau.Platz(rollfeld, 0, 0, pw, ph - fussplan.Hoehe);
             rollfeld.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             rollfeld.AutoScroll = true;
             rollfeld.AutoScrollMargin = new Size(0, ZenlaLia.Thema.S(3f));
 
             // Karten: Datei oben, Version und Signatur nebeneinander, Prüfsummen darunter
             double bk = pw - 2 * R, y = KA;
-            double hv = KN + FH + KN;
+            double kopieRaum = KN + FH + KN;
             double links = 476 + KA;
 
             // Datei
             double hd = KT + TAKT + FH + PU;
             kDatei = NeuKarte("Datei", R, y, bk, hd, true);
-            double dr = 260, ds = 64, dx0 = bk - hv - dr - ds;
-            double dw = dx0 - R - FH - KN - FL;
+            double dr = 260, ds = 64, xRechts = bk - kopieRaum - dr - ds;
+            double dw = xRechts - R - FH - KN - FL;
             Reihe rDatei = NeuReihe(kDatei, "Name", IN, KT, 80, dw, false, 1);
             rDatei.Block = "Datei";
             rDatei.Feld.Font = ZenlaLia.Thema.Schriftart(13.5f, true, false);
-            NeuReihe(kDatei, "Größe", dx0, KT, ds, dr, false, 2);
+            NeuReihe(kDatei, "Größe", xRechts, KT, ds, dr, false, 2);
             NeuReihe(kDatei, "Pfad", IN, KT + TAKT, 80, dw, false, 1);
-            rHerkunft = NeuReihe(kDatei, "Herkunft", dx0, KT + TAKT, ds, dr, false, 2);
+            rHerkunft = NeuReihe(kDatei, "Herkunft", xRechts, KT + TAKT, ds, dr, false, 2);
 
             // Version
             y += hd + KA;
             double h = KT + 5 * TAKT + FH + 8 + FH + PU;
             kVersion = NeuKarte("Version", R, y, 476, h, false);
-            double w2 = 132;
+            double schildBreite = 132;
             string[] versionen = { "Dateiversion", "Produktname", "Produktversion", "Dateiversion (roh)", "Produktversion (roh)" };
             for (int i = 0; i < versionen.Length; i++)
-                NeuReihe(kVersion, versionen[i], IN, KT + i * TAKT, w2, 460 - w2 - hv, false, 0);
+                NeuReihe(kVersion, versionen[i], IN, KT + i * TAKT, schildBreite, 460 - schildBreite - kopieRaum, false, 0);
 
             // Signatur
             double ws = bk - links;
             kSig = NeuKarte("Signatur", R + links, y, ws, h, true);
-            w2 = 88;
+            schildBreite = 88;
             aussage = new Hinweis();
             aussage.Leiste = false;
             aussage.Stark = true;
             aussage.Punkt = 16f;
             aussage.Font = ZenlaLia.Thema.Schriftart(13.5f, true, false);
-            double wa = ws - IN - w2 - hv;
-            ZenlaLia.Bau.Platz(aussage, IN + w2, TITEL + 1, ws - IN - w2 - IN, 24);
+            double wa = ws - IN - schildBreite - kopieRaum;
+            ZenlaLia.Bau.Platz(aussage, IN + schildBreite, TITEL + 1, ws - IN - schildBreite - IN, 24);
             aussage.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             kSig.Controls.Add(aussage);
 
@@ -548,12 +548,12 @@ namespace FileTorravo
             };
             kSig.Controls.Add(btnHilfe);
 
-            rStatus = NeuReihe(kSig, "Status", IN, KT, w2, wa, false, 1);
-            rSignierer = NeuReihe(kSig, "Signierer", IN, KT + TAKT, w2, wa, false, 1);
-            rAussteller = NeuReihe(kSig, "Aussteller", IN, KT + 2 * TAKT, w2, wa, false, 1);
-            rGueltigBis = NeuReihe(kSig, "Gültig bis", IN, KT + 3 * TAKT, w2, wa, false, 1);
-            rSigZeit = NeuReihe(kSig, "Signaturzeit", IN, KT + 4 * TAKT, w2, wa, false, 1);
-            rZeitstempel = NeuReihe(kSig, "Zeitstempel", IN, KT + 5 * TAKT, w2, wa, false, 1);
+            rStatus = NeuReihe(kSig, "Status", IN, KT, schildBreite, wa, false, 1);
+            rSignierer = NeuReihe(kSig, "Signierer", IN, KT + TAKT, schildBreite, wa, false, 1);
+            rAussteller = NeuReihe(kSig, "Aussteller", IN, KT + 2 * TAKT, schildBreite, wa, false, 1);
+            rGueltigBis = NeuReihe(kSig, "Gültig bis", IN, KT + 3 * TAKT, schildBreite, wa, false, 1);
+            rSigZeit = NeuReihe(kSig, "Signaturzeit", IN, KT + 4 * TAKT, schildBreite, wa, false, 1);
+            rZeitstempel = NeuReihe(kSig, "Zeitstempel", IN, KT + 5 * TAKT, schildBreite, wa, false, 1);
             sigReihen.AddRange(new Reihe[] { rStatus, rSignierer, rAussteller, rGueltigBis, rSigZeit, rZeitstempel });
 
             // Knopfzeile unter den Signaturreihen
@@ -570,7 +570,7 @@ namespace FileTorravo
 
             btnZertifikat = ZenlaLia.Bau.NeuKnopf("Zertifikat anzeigen…",
                 "akzentrand", "");
-            ZenlaLia.Bau.Platz(btnZertifikat, IN + w2 + wa - 170,
+            ZenlaLia.Bau.Platz(btnZertifikat, IN + schildBreite + wa - 170,
                 KT + 5 * TAKT + FH + 8, 170, FH);
             btnZertifikat.Anchor = AnchorStyles.Top | AnchorStyles.Left;
             btnZertifikat.Enabled = false;
@@ -582,7 +582,7 @@ namespace FileTorravo
             plakette = new Plakette();
             plakette.Font = ZenlaLia.Thema.Schriftart(12.5f, false, false);
             plakette.Visible = false;
-            ZenlaLia.Bau.Platz(plakette, IN + w2 + wa - 100, KT + 3 * TAKT + 2, 100, FH - 4);
+            ZenlaLia.Bau.Platz(plakette, IN + schildBreite + wa - 100, KT + 3 * TAKT + 2, 100, FH - 4);
             plakette.Anchor = AnchorStyles.Top | AnchorStyles.Right;
             kSig.Controls.Add(plakette);
 
@@ -592,14 +592,14 @@ namespace FileTorravo
             y += h + KA;
             double h2 = KT + 3 * TAKT + H512 + VG + FH + PU;
             kHash = NeuKarte("Prüfsummen", R, y, bk, h2, true);
-            double a8 = 476 - hv - FL;
-            double x1 = links + IN;
-            double b8 = bk - FL - hv;
-            hashReihen[0] = NeuReihe(kHash, "MD5", IN, KT, 80, a8, true, 0);
-            hashReihen[1] = NeuReihe(kHash, "SHA1", x1, KT, 44, bk - x1 - 44 - hv, true, 1);
-            hashReihen[2] = NeuReihe(kHash, "SHA256", IN, KT + TAKT, 80, b8, true, 1);
-            hashReihen[3] = NeuReihe(kHash, "SHA384", IN, KT + 2 * TAKT, 80, b8, true, 1);
-            hashReihen[4] = NeuReihe(kHash, "SHA512", IN, KT + 3 * TAKT, 80, b8, true, 1);
+            double kurzBreite = 476 - kopieRaum - FL;
+            double xSha1 = links + IN;
+            double langBreite = bk - FL - kopieRaum;
+            hashReihen[0] = NeuReihe(kHash, "MD5", IN, KT, 80, kurzBreite, true, 0);
+            hashReihen[1] = NeuReihe(kHash, "SHA1", xSha1, KT, 44, bk - xSha1 - 44 - kopieRaum, true, 1);
+            hashReihen[2] = NeuReihe(kHash, "SHA256", IN, KT + TAKT, 80, langBreite, true, 1);
+            hashReihen[3] = NeuReihe(kHash, "SHA384", IN, KT + 2 * TAKT, 80, langBreite, true, 1);
+            hashReihen[4] = NeuReihe(kHash, "SHA512", IN, KT + 3 * TAKT, 80, langBreite, true, 1);
             hashReihen[4].Feld.Height = ZenlaLia.Thema.S((float)H512);
             hashReihen[4].Feld.Einzeilig = ZenlaLia.Thema.S((float)FH);
 
@@ -612,20 +612,20 @@ namespace FileTorravo
             txtVergleich.PlatzhalterSchrift = ZenlaLia.Thema.Schriftart(13f, false, false);
             txtVergleich.ContextMenuStrip = menueEingabe;
             txtVergleich.TabIndex = tab++;
-            ZenlaLia.Bau.Platz(txtVergleich, FL, ly, a8, FH);
+            ZenlaLia.Bau.Platz(txtVergleich, FL, ly, kurzBreite, FH);
             txtVergleich.TextChanged += delegate {
                 if (!setzeSoll) sollQuelle = "";
                 Vergleiche();
             };
             btnEin = ZenlaLia.Bau.NeuKnopf("Einfügen", "normal", "");
             btnEin.TabIndex = tab++;
-            ZenlaLia.Bau.Platz(btnEin, FL + a8 + KN, ly, 88, FH);
+            ZenlaLia.Bau.Platz(btnEin, FL + kurzBreite + KN, ly, 88, FH);
             btnEin.Click += delegate { Einfuegen(); };
             vergleich = new Hinweis();
             vergleich.Leiste = false;
             vergleich.Punkt = 16f;
-            double vgi = FL + a8 + KN + 88 + 14;
-            ZenlaLia.Bau.Platz(vergleich, vgi, ly, bk - vgi - IN, FH);
+            double xVergleich = FL + kurzBreite + KN + 88 + 14;
+            ZenlaLia.Bau.Platz(vergleich, xVergleich, ly, bk - xVergleich - IN, FH);
             vergleich.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
 
             kHash.Controls.Add(txtVergleich);
@@ -643,19 +643,19 @@ namespace FileTorravo
             fuss = new Karte();
             fuss.Art = 1;
             fuss.Linie = rollt;
-            ZenlaLia.Bau.Platz(fuss, 0, ph - fu0.Hoehe, pw, fu0.Hoehe);
+            ZenlaLia.Bau.Platz(fuss, 0, ph - fussplan.Hoehe, pw, fussplan.Hoehe);
             fuss.Anchor = AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
 
-            kStatus = NeuKarte("Status", R, 0, bk, fu0.KarteHoehe, true);
-            kStatus.Titelzeile = (float)(fu0.FeldOben + (FH - 24) / 2);
+            kStatus = NeuKarte("Status", R, 0, bk, fussplan.KarteHoehe, true);
+            kStatus.Titelzeile = (float)(fussplan.FeldOben + (FH - 24) / 2);
             fuss.Controls.Add(kStatus);
             statusfeld = new Statusfeld();
-            ZenlaLia.Bau.Platz(statusfeld, FL, fu0.FeldOben, bk - FL - hv, FH);
+            ZenlaLia.Bau.Platz(statusfeld, FL, fussplan.FeldOben, bk - FL - kopieRaum, FH);
             statusfeld.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             kStatus.Controls.Add(statusfeld);
             balken = new Laufbalken();
             balken.Wert = 0;
-            ZenlaLia.Bau.Platz(balken, 3, FH - 3, bk - FL - hv - 6, 2);
+            ZenlaLia.Bau.Platz(balken, 3, FH - 3, bk - FL - kopieRaum - 6, 2);
             balken.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             balken.Visible = false;
             statusfeld.Controls.Add(balken);
@@ -674,7 +674,7 @@ namespace FileTorravo
             statusfeld.Controls.Add(lblHaupt);
             lblUnter = NeuText(statusfeld, "", "schwach", 13,
                 false, false, 178, 1,
-                bk - FL - hv - 186, FH - 2, AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right);
+                bk - FL - kopieRaum - 186, FH - 2, AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right);
 
             // Urheberzeile links im Knopfband
             lblRecht = new StillerVerweis();
@@ -686,24 +686,24 @@ namespace FileTorravo
             lblRecht.Font = ZenlaLia.Thema.Schriftart(12, false, false);
             ZenlaLia.Bau.Rolle(lblRecht, "leise");
             lblRecht.Text = Urheber();
-            ZenlaLia.Bau.Platz(lblRecht, R, fu0.RechtOben, 320, fu0.RechtHoehe);
+            ZenlaLia.Bau.Platz(lblRecht, R, fussplan.RechtOben, 320, fussplan.RechtHoehe);
             lblRecht.Anchor = AnchorStyles.Top | AnchorStyles.Left;
             lblRecht.Click += delegate { if (lblRecht.Aktiv && !aufruf.Pruefmodus) Netz.Oeffne(Netz.Startseite()); };
             fuss.Controls.Add(lblRecht);
             lnkNeu = ZenlaLia.Bau.NeuVerweis("", "akzent", 12, false);
-            ZenlaLia.Bau.Platz(lnkNeu, R + 332, fu0.RechtOben, pw - 2 * R - fussRechts - 332, fu0.RechtHoehe);
+            ZenlaLia.Bau.Platz(lnkNeu, R + 332, fussplan.RechtOben, pw - 2 * R - fussRechts - 332, fussplan.RechtHoehe);
             lnkNeu.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             lnkNeu.Visible = false;
             lnkNeu.Click += delegate { if (gezeigt != null) Netz.Oeffne(Netz.Produktseite("update")); };
             fuss.Controls.Add(lnkNeu);
             btnAbbruch = ZenlaLia.Bau.NeuKnopf("Abbrechen", "normal", "");
-            ZenlaLia.Bau.Platz(btnAbbruch, pw - R - aw, fu0.KnopfOben, aw, FH);
+            ZenlaLia.Bau.Platz(btnAbbruch, pw - R - aw, fussplan.KnopfOben, aw, FH);
             btnAbbruch.Anchor = AnchorStyles.Top | AnchorStyles.Right;
             btnAbbruch.Enabled = false;
             btnAbbruch.Click += delegate { AbbruchOderNeu(); };
 
             btnAlles = ZenlaLia.Bau.NeuKnopf("Alles kopieren", "haupt", "");
-            ZenlaLia.Bau.Platz(btnAlles, pw - R - dx, fu0.KnopfOben, aw, FH);
+            ZenlaLia.Bau.Platz(btnAlles, pw - R - dx, fussplan.KnopfOben, aw, FH);
             btnAlles.Anchor = AnchorStyles.Top | AnchorStyles.Right;
             btnAlles.Click += delegate { KopiereAlles(); };
             btnAlles.TabIndex = 0;
@@ -719,8 +719,8 @@ namespace FileTorravo
             btnStapel.TabIndex = 1;
             btnEinstellungen.TabIndex = 2;
 
-            ct.Controls.Add(rollfeld);
-            ct.Controls.Add(fuss);
+            inhalt.Controls.Add(rollfeld);
+            inhalt.Controls.Add(fuss);
 
             rollfeld.Resize += delegate { Rollkante(); };
 
@@ -1056,7 +1056,7 @@ namespace FileTorravo
             }
         }
 
-        private Pruefung sig;
+        private Pruefung pruefung;
         private bool vorGezeigt, sigDa, wiederholt;
         private double zeitFenster = -1, zeitFertig = -1;
         private bool erledigt;
@@ -1084,12 +1084,12 @@ namespace FileTorravo
 
         private void BeschrifteNetz()
         {
-            bool w = Netz.Erlaubt("Weblinks");
+            bool weblinks = Netz.Erlaubt("Weblinks");
             if (gezeigt != null) lnkNeu.Text = Sprache.T("Neue Version {0} verfügbar", gezeigt.Version);
-            lnkNeu.Aktiv = w;
-            lnkNeu.Tipp = w ? Sprache.T("Öffnet die Download-Seite auf www.ixretor.de") : "";
-            lblRecht.Aktiv = w;
-            lblRecht.Tipp = w ? Sprache.T("Öffnet www.ixretor.de") : "";
+            lnkNeu.Aktiv = weblinks;
+            lnkNeu.Tipp = weblinks ? Sprache.T("Öffnet die Download-Seite auf www.ixretor.de") : "";
+            lblRecht.Aktiv = weblinks;
+            lblRecht.Tipp = weblinks ? Sprache.T("Öffnet www.ixretor.de") : "";
             lblRecht.AccessibleDescription = lblRecht.Tipp;
             btnHilfe.Visible = true;
             BeschrifteHilfe();
@@ -1121,7 +1121,7 @@ namespace FileTorravo
             foreach (Reihe r in alle) Platz(r, r.Platz, r.PlatzImBlock);
             if (pfadOk && sigDa) ZeigeSignatur();
             else if (pfadOk) Aussage(1, Sprache.T("wird geprüft…"));
-            if (pfadOk && sig != null) ZeigeHerkunft(sig.Herkunft);
+            if (pfadOk && pruefung != null) ZeigeHerkunft(pruefung.Herkunft);
             if (haupt != null) { lblHaupt.Text = haupt(); LegeFuss(); }
             if (unterText != null) unter = unterText();
             Vergleiche();
@@ -1281,16 +1281,16 @@ namespace FileTorravo
         internal static string[] LiesVersion(string zugriff)
         {
             string[] wert = { "", "", "", "", "" };
-            FileVersionInfo i = FileVersionInfo.GetVersionInfo(zugriff);
-            wert[0] = Sauber(i.FileVersion);
-            wert[1] = Sauber(i.ProductName);
-            wert[2] = Sauber(i.ProductVersion);
-            bool gefuellt = i.FileVersion != null || i.ProductVersion != null || i.FileMajorPart != 0 || i.FileMinorPart != 0 || i.FileBuildPart != 0 || i.FilePrivatePart != 0
-                            || i.ProductMajorPart != 0 || i.ProductMinorPart != 0 || i.ProductBuildPart != 0 || i.ProductPrivatePart != 0;
+            FileVersionInfo info = FileVersionInfo.GetVersionInfo(zugriff);
+            wert[0] = Sauber(info.FileVersion);
+            wert[1] = Sauber(info.ProductName);
+            wert[2] = Sauber(info.ProductVersion);
+            bool gefuellt = info.FileVersion != null || info.ProductVersion != null || info.FileMajorPart != 0 || info.FileMinorPart != 0 || info.FileBuildPart != 0 || info.FilePrivatePart != 0
+                            || info.ProductMajorPart != 0 || info.ProductMinorPart != 0 || info.ProductBuildPart != 0 || info.ProductPrivatePart != 0;
             if (gefuellt)
             {
-                wert[3] = i.FileMajorPart + "." + i.FileMinorPart + "." + i.FileBuildPart + "." + i.FilePrivatePart;
-                wert[4] = i.ProductMajorPart + "." + i.ProductMinorPart + "." + i.ProductBuildPart + "." + i.ProductPrivatePart;
+                wert[3] = info.FileMajorPart + "." + info.FileMinorPart + "." + info.FileBuildPart + "." + info.FilePrivatePart;
+                wert[4] = info.ProductMajorPart + "." + info.ProductMinorPart + "." + info.ProductBuildPart + "." + info.ProductPrivatePart;
             }
             return wert;
         }
@@ -1329,7 +1329,7 @@ namespace FileTorravo
         {
             GibFrei();
             Pruefung p = new Pruefung();
-            sig = p;
+            pruefung = p;
             wiederholt = !erste;
             vorGezeigt = false; sigDa = false; hashGezeigt = false; pfadOk = false;
             lauf = null; warnung = null; neuErlaubt = false; unterWarn = false;
@@ -1364,7 +1364,7 @@ namespace FileTorravo
             Vergleiche();
 
             string ziel = pfad;
-            // The pre-pass captures its own Pruefung object and path; a newer check replaces sig
+            // The pre-pass captures its own Pruefung object and path; a newer check replaces pruefung
             // and leaves the old thread to write only into its own object.
             new Thread(delegate () { Vorlauf(p, erste, ziel); }) { IsBackground = true }.Start();
         }
@@ -1407,7 +1407,7 @@ namespace FileTorravo
 
         private void ZeigeVorlauf()
         {
-            Pruefung p = sig;
+            Pruefung p = pruefung;
             // Pfad and Zugriff are only carried over here, on the UI thread, after the pre-pass
             // has finished.
             if (p.Pfad.Length > 0) { pfad = p.Pfad; zugriff = p.Zugriff; ZeigePfad(); }
@@ -1451,7 +1451,7 @@ namespace FileTorravo
 
         private void GibFrei()
         {
-            Pruefung alt = sig;
+            Pruefung alt = pruefung;
             if (alt != null) alt.Verfalle();
         }
 
@@ -1470,7 +1470,7 @@ namespace FileTorravo
 
         private void StarteHash()
         {
-            lauf = new HashLauf(zugriff, VERFAHREN, sig.Stand);
+            lauf = new HashLauf(zugriff, VERFAHREN, pruefung.Stand);
             hashGezeigt = false;
             proben.Clear();
             LeereHash("wird berechnet…");
@@ -1487,7 +1487,7 @@ namespace FileTorravo
 
         private void StarteSignatur()
         {
-            Pruefung p = sig;
+            Pruefung p = pruefung;
             sigDa = false;
             SignaturOffen();
             // The signature block and the trust status run in parallel; Takt only shows them once
@@ -1539,7 +1539,7 @@ namespace FileTorravo
         {
             // Every 100 ms the timer moves the background results onto the UI thread; controls are
             // only touched here.
-            if (!vorGezeigt && sig != null && sig.VorFertig) { vorGezeigt = true; ZeigeVorlauf(); }
+            if (!vorGezeigt && pruefung != null && pruefung.VorFertig) { vorGezeigt = true; ZeigeVorlauf(); }
             if (suche != null && suche.Fertig)
             {
                 Netz.Suche fertig = suche;
@@ -1556,22 +1556,22 @@ namespace FileTorravo
                 string fehler = fertig ? sperrFehler[0] : null;
                 sperrThread = null;
                 // Shown again only if no new check has replaced the result in the meantime.
-                if (sigDa && sig != null && sig.Vt == sperrZiel)
+                if (sigDa && pruefung != null && pruefung.Vt == sperrZiel)
                 {
-                    if (fertig && fehler == null) sig.Vt = sperrKopie;
+                    if (fertig && fehler == null) pruefung.Vt = sperrKopie;
                     ZeigeSignatur();
                 }
                 Melde(fehler != null ? Sprache.T(AlsFehler(fehler))
                     : Sprache.T(fertig ? "Sperrstatus online geprüft" : "Sperrstatus online: keine Antwort in 15 s"), 4000);
             }
             if (lauf != null && !hashGezeigt) Hashstand();
-            if (pfadOk && !sigDa && sig.Sig != null && sig.Vt != null)
+            if (pfadOk && !sigDa && pruefung.Sig != null && pruefung.Vt != null)
             {
                 sigDa = true;
                 // Test mode can force a revocation state through sperrlage=…; 10 is the length of
                 // the prefix.
                 if (aufruf.Zustand.StartsWith("sperrlage=", StringComparison.Ordinal))
-                    GestellteSperrlage(sig.Vt, aufruf.Zustand.Substring(10));
+                    GestellteSperrlage(pruefung.Vt, aufruf.Zustand.Substring(10));
                 ZeigeSignatur();
             }
             // Once hash and signature are both shown, the file state is no longer needed and is
@@ -1597,15 +1597,15 @@ namespace FileTorravo
         private void Hashstand()
         {
             int zustand = lauf.Zustand;
-            long gesamt = lauf.Gesamt, geles = lauf.Gelesen;
+            long gesamt = lauf.Gesamt, gelesen = lauf.Gelesen;
             // A file that grows while being read must not push the percentage above 100.
-            if (gesamt > 0 && geles > gesamt) geles = gesamt;
+            if (gesamt > 0 && gelesen > gesamt) gelesen = gesamt;
             if (zustand == 1)
             {
-                int prozent = gesamt > 0 ? (int)(geles * 100 / gesamt) : 0;
+                int prozent = gesamt > 0 ? (int)(gelesen * 100 / gesamt) : 0;
                 balken.Wert = prozent;
                 long jetzt = uhr.ElapsedMilliseconds;
-                proben.Enqueue(new long[] { jetzt, geles });
+                proben.Enqueue(new long[] { jetzt, gelesen });
                 while (proben.Count > 2 && jetzt - proben.Peek()[0] > 1000) proben.Dequeue();
                 long[] alt = proben.Peek();
                 string text = "";
@@ -1616,14 +1616,14 @@ namespace FileTorravo
                     // Scales to the largest unit below 1024; from GB on, one decimal place.
                     while (gesamt / skala >= 1024 && mass < 4) { skala *= 1024; mass++; }
                     string[] einheit = { Sprache.T("Byte"), "KB", "MB", "GB", "TB" };
-                    string masszahl = mass >= 3 ? "N1" : "N0";
+                    string zahlformat = mass >= 3 ? "N1" : "N0";
                     text = Sprache.T("{0} von {1} {2} · {3} %",
-                        (geles / skala).ToString(masszahl, Sprache.Zahlen),
-                        (gesamt / skala).ToString(masszahl, Sprache.Zahlen), einheit[mass], prozent);
+                        (gelesen / skala).ToString(zahlformat, Sprache.Zahlen),
+                        (gesamt / skala).ToString(zahlformat, Sprache.Zahlen), einheit[mass], prozent);
                     // A rate is shown only over at least 300 ms, so the first samples do not give
                     // runaway values.
                     if (jetzt - alt[0] >= 300)
-                        text += " · " + Menge((geles - alt[1]) * 1000.0 / (jetzt - alt[0]), -1) + "/s";
+                        text += " · " + Menge((gelesen - alt[1]) * 1000.0 / (jetzt - alt[0]), -1) + "/s";
                 }
                 text += (text.Length > 0 ? " · " : "") + Laufzeittext(laufUhr.Elapsed);
                 string stand = text;
@@ -1669,8 +1669,7 @@ namespace FileTorravo
                         }
                         else
                         {
-                            string platz = lauf.Hinweis[i];
-                            Platz(r, platz, true);
+                            Platz(r, lauf.Hinweis[i], true);
                         }
                     }
                     // Manifest-Soll bei bekanntem Dateinamen, sonst Beilage
@@ -1678,7 +1677,7 @@ namespace FileTorravo
                     {
                         string soll = Netz.Paketsoll(Path.GetFileName(pfad));
                         if (soll.Length > 0) { setzeSoll = true; try { sollQuelle = "Manifest"; txtVergleich.Text = soll; } finally { setzeSoll = false; } }
-                        else if (sig.Beilage != null && sig.Beilage.Hex.Length > 0) { setzeSoll = true; try { sollQuelle = "Beilage"; txtVergleich.Text = sig.Beilage.Hex; } finally { setzeSoll = false; } }
+                        else if (pruefung.Beilage != null && pruefung.Beilage.Hex.Length > 0) { setzeSoll = true; try { sollQuelle = "Beilage"; txtVergleich.Text = pruefung.Beilage.Hex; } finally { setzeSoll = false; } }
                     }
                     double sek = lauf.Sekunden;
                     long alles = gesamt;
@@ -1704,7 +1703,7 @@ namespace FileTorravo
                             : "Achtung: Datei während des Rechnens geändert · Prüfsummen ohne festen Stand";
                         if (!lauf.Geloescht) ZeigeGroesse(lauf.Endlaenge);
                     }
-                    else if (sig.Stand != null && !sig.Stand.Fest)
+                    else if (pruefung.Stand != null && !pruefung.Stand.Fest)
                         achtung = "Achtung: Datei ist anderswo zum Schreiben geöffnet · Angaben ohne festen Stand";
                     else if (lauf.Umgeleitet)
                         achtung = "Achtung: Der Pfad führt inzwischen zu einer anderen Datei · geprüft ist die ursprüngliche";
@@ -1809,8 +1808,8 @@ namespace FileTorravo
 
         private void ZeigeSignatur()
         {
-            Vertrauen v = sig.Vt;
-            Signatur s = sig.Sig;
+            Vertrauen v = pruefung.Vt;
+            Signatur s = pruefung.Sig;
 
             foreach (Reihe r in sigReihen)
                 { Platz(r, v.Fehler.Length > 0 ? "nicht geprüft" : "keine Angabe", false); }
@@ -1838,7 +1837,7 @@ namespace FileTorravo
             bool katalog = v.Art == "Katalog";
             // For a catalogue signature, chain and signer come from the catalogue file when it
             // could be read.
-            Signatur ketten = katalog && sig.KatSig != null ? sig.KatSig : s;
+            Signatur ketten = katalog && pruefung.KatSig != null ? pruefung.KatSig : s;
             // Valid counts as full only with a thumbprint; without it the signer cannot be
             // matched.
             bool gueltig = v.Status == "Valid" && v.Fingerabdruck.Length > 0;
@@ -1981,30 +1980,30 @@ namespace FileTorravo
 
                 string gueltigBis = v.GueltigBis.ToString("yyyy-MM-dd", INV);
                 Setze(rGueltigBis, gueltigBis);
-                string gezeigt = gueltigBis;
+                string anzeige = gueltigBis;
                 string tippText = gueltigBis;
                 if (v.GueltigBis < DateTime.Now)
                 {
-                    gezeigt += Sprache.T(" (abgelaufen, Zeitstempel gilt)");
+                    anzeige += Sprache.T(" (abgelaufen, Zeitstempel gilt)");
                     tippText = Sprache.T("{0}: Zertifikat abgelaufen; der Zeitstempel hält die Signatur gültig", gueltigBis);
                 }
                 // Test mode can force the EV display, even with a catalogue.
-                bool ev = aufruf.Zustand == "zertifikatsart=ev";
-                string zart = ev ? "ev" : v.Zertifikatsart;
-                string eA = "";
-                if (!katalog || ev)
+                bool evGestellt = aufruf.Zustand == "zertifikatsart=ev";
+                string zertArt = evGestellt ? "ev" : v.Zertifikatsart;
+                string plakettenWahl = "";
+                if (!katalog || evGestellt)
                 {
-                    if (zart == "ev" || zart == "ov")
+                    if (zertArt == "ev" || zertArt == "ov")
                     {
-                        bool evk = zart == "ev";
-                        if (evk) eA = "ev"; else gezeigt += Sprache.T(" · OV-Zertifikat");
-                        tippText += " · " + Sprache.T(evk ? "Extended Validation: Identität streng geprüft, Schlüssel in Hardware; für SmartScreen seit 2024 ohne Bedeutung" : "Organization Validation: Identität der Organisation geprüft");
+                        bool istEv = zertArt == "ev";
+                        if (istEv) plakettenWahl = "ev"; else anzeige += Sprache.T(" · OV-Zertifikat");
+                        tippText += " · " + Sprache.T(istEv ? "Extended Validation: Identität streng geprüft, Schlüssel in Hardware; für SmartScreen seit 2024 ohne Bedeutung" : "Organization Validation: Identität der Organisation geprüft");
                     }
                 }
-                rGueltigBis.Feld.Text = gezeigt;
+                rGueltigBis.Feld.Text = anzeige;
                 tipp.SetToolTip(rGueltigBis.Feld, tippText);
                 rGueltigBis.Feld.AccessibleDescription = tippText;
-                ZeigePlakette(eA);
+                ZeigePlakette(plakettenWahl);
                 Setze(rSigZeit, v.HatZeit ? Zeittext(v.Zeit) : Sprache.T("kein Zeitstempel"));
 
                 bool gegenda = gewaehlt != null && gewaehlt.HatZeit;
@@ -2037,15 +2036,15 @@ namespace FileTorravo
             // prefix, so it does not pass for confirmed.
             if (ketten.Eingebettet && ketten.Fingerabdruck.Length > 0)
             {
-                string nur = Sprache.T(UNGEPRUEFT);
-                Setze(rSignierer, ketten.Signierer.Length > 0 ? nur + ketten.Signierer : "");
-                Setze(rAussteller, ketten.Aussteller.Length > 0 ? nur + ketten.Aussteller : "");
-                Setze(rSigZeit, ketten.HatZeit ? nur + Zeittext(ketten.Zeit) : Sprache.T("kein Zeitstempel"));
-                Setze(rGueltigBis, nur + ketten.GueltigBis.ToString("yyyy-MM-dd", INV));
+                string vorsatz = Sprache.T(UNGEPRUEFT);
+                Setze(rSignierer, ketten.Signierer.Length > 0 ? vorsatz + ketten.Signierer : "");
+                Setze(rAussteller, ketten.Aussteller.Length > 0 ? vorsatz + ketten.Aussteller : "");
+                Setze(rSigZeit, ketten.HatZeit ? vorsatz + Zeittext(ketten.Zeit) : Sprache.T("kein Zeitstempel"));
+                Setze(rGueltigBis, vorsatz + ketten.GueltigBis.ToString("yyyy-MM-dd", INV));
                 if (ketten.HatZeit)
                 {
                     stelle = Sichtbar(ketten.Zeitstempelstelle);
-                    Setze(rZeitstempel, nur + Zeitstempeltext("ungeprueft", false, ketten.ZeitArt, stelle));
+                    Setze(rZeitstempel, vorsatz + Zeitstempeltext("ungeprueft", false, ketten.ZeitArt, stelle));
                 }
                 if (ketten.ZertifikatRoh != null && ketten.ZertifikatRoh.Length > 0)
                 { zertRoh = ketten.ZertifikatRoh; zertKette = ketten.Kette;
@@ -2056,33 +2055,33 @@ namespace FileTorravo
         }
 
         // Tipp zur Aussage mit der Sperrlage
-        private string Sperrtipp(string aus, Vertrauen v, bool katalog)
+        private string Sperrtipp(string kurz, Vertrauen v, bool katalog)
         {
-            string lauf;
+            string text;
             switch (sperrfall)
             {
                 case "nein":
-                    lauf = v.SperrlisteBis != DateTime.MinValue
-                        ? Sprache.T("{0} · geprüft ohne Netz · Sperrliste vom {1}, gültig bis {2}", aus, Datum(v.SperrlisteVon), Datum(v.SperrlisteBis))
-                        : Sprache.T("{0} · geprüft ohne Netz · Sperrliste vom {1}", aus, Datum(v.SperrlisteVon));
+                    text = v.SperrlisteBis != DateTime.MinValue
+                        ? Sprache.T("{0} · geprüft ohne Netz · Sperrliste vom {1}, gültig bis {2}", kurz, Datum(v.SperrlisteVon), Datum(v.SperrlisteBis))
+                        : Sprache.T("{0} · geprüft ohne Netz · Sperrliste vom {1}", kurz, Datum(v.SperrlisteVon));
                     break;
                 case "unbekannt":
-                    lauf = Sprache.T("{0} · geprüft ohne Netz · keine Sperrliste im Zwischenspeicher (ohne Netz normal)", aus);
+                    text = Sprache.T("{0} · geprüft ohne Netz · keine Sperrliste im Zwischenspeicher (ohne Netz normal)", kurz);
                     break;
                 case "nichtpruefbar":
-                    lauf = Sprache.T("{0} · geprüft ohne Netz · das Zertifikat nennt keine Sperrliste", aus);
+                    text = Sprache.T("{0} · geprüft ohne Netz · das Zertifikat nennt keine Sperrliste", kurz);
                     break;
                 case "gesperrt":
                 case "inzwischen":
-                    lauf = Sprache.T("{0} · laut Sperrliste vom {1}", aus, Datum(v.SperrlisteVon));
-                    if (v.WiderrufDatum != DateTime.MinValue) lauf += " · " + Sprache.T("widerrufen seit {0}", Datum(v.WiderrufDatum));
+                    text = Sprache.T("{0} · laut Sperrliste vom {1}", kurz, Datum(v.SperrlisteVon));
+                    if (v.WiderrufDatum != DateTime.MinValue) text += " · " + Sprache.T("widerrufen seit {0}", Datum(v.WiderrufDatum));
                     break;
                 default:
-                    lauf = Sprache.T("{0} · geprüft ohne Netz, die Sperrlage des Zertifikats ist nicht geprüft", aus);
+                    text = Sprache.T("{0} · geprüft ohne Netz, die Sperrlage des Zertifikats ist nicht geprüft", kurz);
                     break;
             }
-            if (katalog && sperrfall.Length > 0) lauf += " · " + Sprache.T("Sperrlage des Katalogzertifikats");
-            return lauf;
+            if (katalog && sperrfall.Length > 0) text += " · " + Sprache.T("Sperrlage des Katalogzertifikats");
+            return text;
         }
 
         // Sperrlage für den Blocktext
@@ -2114,8 +2113,8 @@ namespace FileTorravo
 
         private void PruefeSperrungOnline()
         {
-            if (aufruf.Pruefmodus || !sigDa || sperrThread != null || sig == null) return;
-            Vertrauen v = sig.Vt;
+            if (aufruf.Pruefmodus || !sigDa || sperrThread != null || pruefung == null) return;
+            Vertrauen v = pruefung.Vt;
             if (v == null || v.Status != "Valid" || v.ZertifikatRoh == null || !Netz.Erlaubt("Sperrpruefung")) return;
             btnSperrung.Enabled = false;
             Melde(Sprache.T("Sperrstatus wird online geprüft…"), 15000);
@@ -2155,13 +2154,13 @@ namespace FileTorravo
                     zeilen.Add("… " + Sprache.T("{0} weitere", s.Alle.Length - 8));
                     break;
                 }
-                Signatur j = s.Alle[i];
+                Signatur eintrag = s.Alle[i];
                 bool gewaehlt = i == geprueft
-                    && String.Equals(j.Fingerabdruck, fingerabdruck, StringComparison.OrdinalIgnoreCase);
-                string signierer = Sichtbar(Kurz(j.Signierer ?? "", 64));
-                zeilen.Add((i + 1).ToString(INV) + " · " + Sichtbar(j.Verfahren ?? "") + " · "
+                    && String.Equals(eintrag.Fingerabdruck, fingerabdruck, StringComparison.OrdinalIgnoreCase);
+                string signierer = Sichtbar(Kurz(eintrag.Signierer ?? "", 64));
+                zeilen.Add((i + 1).ToString(INV) + " · " + Sichtbar(eintrag.Verfahren ?? "") + " · "
                     + (signierer.Length > 0 ? signierer : Sprache.T("unbekannt")) + " · "
-                    + (j.HatZeit ? j.Zeit.ToLocalTime().ToString("yyyy-MM-dd HH:mm", INV) : Sprache.T("kein Zeitstempel")) + " · "
+                    + (eintrag.HatZeit ? eintrag.Zeit.ToLocalTime().ToString("yyyy-MM-dd HH:mm", INV) : Sprache.T("kein Zeitstempel")) + " · "
                     + Sprache.T(gewaehlt ? "geprüft" : "nicht geprüft"));
             }
             return zeilen.ToArray();
@@ -2274,7 +2273,7 @@ namespace FileTorravo
                 if (r == rZeitstempel)
                 {
                     if (stelle.Length > 0) s.Append((Sprache.T("Zeitstempelstelle") + ":").PadRight(24)).Append(Sichtbar(stelle)).Append("\r\n");
-                    if (sigDa && sperrfall.Length > 0) s.Append((Sprache.T("Sperrlage") + ":").PadRight(24)).Append(Sichtbar(Sperrblock(sig.Vt))).Append("\r\n");
+                    if (sigDa && sperrfall.Length > 0) s.Append((Sprache.T("Sperrlage") + ":").PadRight(24)).Append(Sichtbar(Sperrblock(pruefung.Vt))).Append("\r\n");
                     if (satzGezeigt != null) foreach (string[] z in satzGezeigt.Zeilen())
                         s.Append((Sprache.T(z[0]) + ":").PadRight(24)).Append(Sichtbar(z[1])).Append("\r\n");
                     for (int j = 0; j < signaturzeilen.Length; j++) s.Append((Sprache.T("Signatur {0}", j + 1) + ":").PadRight(24))
@@ -2286,26 +2285,26 @@ namespace FileTorravo
                     s.Append((Sprache.T("Vergleich") + ":").PadRight(24)).Append(Sichtbar(vergleich.Text + (quelle.Length > 0 ? " (" + quelle + ")" : ""))).Append("\r\n");
                 }
             }
-            string rit = "";
+            string hinweis = "";
             if (!pfadOk)
             {
-                rit = Sprache.T(startMeldung);
+                hinweis = Sprache.T(startMeldung);
             }
             else if (lauf != null && hashGezeigt && lauf.Zustand == 4)
             {
-                rit = Sprache.T(AlsFehler(lauf.Fehler));
+                hinweis = Sprache.T(AlsFehler(lauf.Fehler));
             }
             else if (lauf != null && hashGezeigt && lauf.Zustand == 2
                         && warnung != null)
             {
-                rit = warnung();
+                hinweis = warnung();
             }
-            else if (sigDa && sig.Vt.Fehler.Length > 0)
+            else if (sigDa && pruefung.Vt.Fehler.Length > 0)
             {
-                rit = Sprache.T("Signatur: " + sig.Vt.Fehler);
+                hinweis = Sprache.T("Signatur: " + pruefung.Vt.Fehler);
             }
-            if (rit.Length > 0)
-            { s.Append((Sprache.T("Hinweis") + ":").PadRight(24)).Append(Sichtbar(rit)).Append("\r\n"); }
+            if (hinweis.Length > 0)
+            { s.Append((Sprache.T("Hinweis") + ":").PadRight(24)).Append(Sichtbar(hinweis)).Append("\r\n"); }
             s.Append((Sprache.T("Geprüft mit") + ":").PadRight(24))
                 .Append(Sprache.T("{0} am {1}", Fenstertitel(), DateTime.Now.ToString("yyyy-MM-dd HH:mm", INV))).Append("\r\n");
             return s.ToString();
@@ -2350,18 +2349,18 @@ namespace FileTorravo
             // keystroke.
             if (vg.Length > VERGLEICH_MAX) vg = vg.Substring(0, VERGLEICH_MAX);
 
-            StringBuilder saeb = new StringBuilder();
+            StringBuilder bereinigt = new StringBuilder();
             // Spaces and quotes are dropped first, so a hash split across lines or quoted still
             // counts as one hex run.
-            foreach (char c in vg) if (!char.IsWhiteSpace(c) && c != '"' && c != '\'') saeb.Append(c);
-            string rein = saeb.ToString();
+            foreach (char c in vg) if (!char.IsWhiteSpace(c) && c != '"' && c != '\'') bereinigt.Append(c);
+            string rein = bereinigt.ToString();
             if (rein.Length == 0)
             {
-                Sidecar.Fund beil = sig != null && vorGezeigt ? sig.Beilage : null;
-                if (beil != null && beil.Hex.Length == 0)
+                Sidecar.Fund beilage = pruefung != null && vorGezeigt ? pruefung.Beilage : null;
+                if (beilage != null && beilage.Hex.Length == 0)
                 {
                     vergleich.Art = 1;
-                    vergleich.Text = Sprache.T("{0} gefunden, keine Zeile zu {1}", beil.Beilage, Kurz(alle[0].Wert, 24));
+                    vergleich.Text = Sprache.T("{0} gefunden, keine Zeile zu {1}", beilage.Beilage, Kurz(alle[0].Wert, 24));
                     tipp.SetToolTip(vergleich, Sprache.T("kein Soll (Beilage ohne Zeile zu {0})", alle[0].Wert));
                     return;
                 }
@@ -2397,7 +2396,7 @@ namespace FileTorravo
             if (soll.Length == 0)
             {
                 // Still computing also covers the pre-pass, before the hash run exists.
-                bool laeuft = (lauf != null && lauf.Zustand == 1) || (sig != null && !vorGezeigt);
+                bool laeuft = (lauf != null && lauf.Zustand == 1) || (pruefung != null && !vorGezeigt);
                 vergleich.Art = laeuft ? 1 : 3;
                 vergleich.Text = Sprache.T(laeuft ? "{0} wird noch berechnet…" : "{0} ist nicht berechnet", VERFAHREN[pos]);
                 return;
@@ -2405,15 +2404,15 @@ namespace FileTorravo
 
             // Hex comparison ignores case, since tools print hashes in both forms.
             bool gleich = String.Equals(soll, purhex, StringComparison.OrdinalIgnoreCase);
-            Sidecar.Fund ziel = sollQuelle == "Beilage" && sig != null ? sig.Beilage : null;
-            if (ziel != null)
+            Sidecar.Fund sollBeilage = sollQuelle == "Beilage" && pruefung != null ? pruefung.Beilage : null;
+            if (sollBeilage != null)
             {
-                string hinter = Beilagequelle(ziel.Beilage, ziel.Einzel) + (ziel.OhneName ? " (" + Sprache.T("Beilage ohne passenden Namen") + ")" : "");
+                string hinter = Beilagequelle(sollBeilage.Beilage, sollBeilage.Einzel) + (sollBeilage.OhneName ? " (" + Sprache.T("Beilage ohne passenden Namen") + ")" : "");
                 // A match with a sidecar file only means the two files belong together, so it
                 // shows as neutral (type 1), not as confirmed.
                 vergleich.Art = gleich ? 1 : 4;
                 vergleich.Text = Sprache.T(gleich ? "stimmt mit {0} überein · {1}" : "stimmt NICHT mit {0} überein · {1}", VERFAHREN[pos], hinter);
-                tipp.SetToolTip(vergleich, Sprache.T("Soll aus {0} im selben Ordner. Übereinstimmung heißt: beide gehören zusammen – nicht, dass sie echt sind. Vergleichen Sie mit der Prüfsumme der Download-Seite.", ziel.Beilage));
+                tipp.SetToolTip(vergleich, Sprache.T("Soll aus {0} im selben Ordner. Übereinstimmung heißt: beide gehören zusammen – nicht, dass sie echt sind. Vergleichen Sie mit der Prüfsumme der Download-Seite.", sollBeilage.Beilage));
                 hashReihen[pos].Feld.Zustand = gleich ? 0 : 4;
                 return;
             }
@@ -2440,8 +2439,8 @@ namespace FileTorravo
         private string Vergleichsquelle()
         {
             if (txtVergleich.Text.Trim().Length == 0) return "";
-            if (sollQuelle == "Beilage" && sig != null && sig.Beilage != null)
-                return Sprache.T("Soll aus {0}", sig.Beilage.Beilage);
+            if (sollQuelle == "Beilage" && pruefung != null && pruefung.Beilage != null)
+                return Sprache.T("Soll aus {0}", pruefung.Beilage.Beilage);
             return Sprache.T(sollQuelle == "Manifest" ? "laut Manifest" : "eingegeben");
         }
 
@@ -2467,8 +2466,8 @@ namespace FileTorravo
             {
                 StringBuilder b = new StringBuilder(Blocktext());
                 b.Append("Zeit.Fenster=").Append(zeitFenster.ToString("0.000", INV)).Append("\r\n");
-                b.Append("Zeit.Signatur=").Append((sig == null ? -1 : sig.ZeitSignatur).ToString("0.000", INV)).Append("\r\n");
-                b.Append("Zeit.Status=").Append((sig == null ? -1 : sig.ZeitStatus).ToString("0.000", INV)).Append("\r\n");
+                b.Append("Zeit.Signatur=").Append((pruefung == null ? -1 : pruefung.ZeitSignatur).ToString("0.000", INV)).Append("\r\n");
+                b.Append("Zeit.Status=").Append((pruefung == null ? -1 : pruefung.ZeitStatus).ToString("0.000", INV)).Append("\r\n");
                 b.Append("Zeit.Fertig=").Append(zeitFertig.ToString("0.000", INV)).Append("\r\n");
                 b.Append("Zeit.Rechnen=").Append((lauf == null ? 0 : lauf.Sekunden).ToString("0.000", INV)).Append("\r\n");
                 b.Append("Fenster.Luft=").Append(luft.ToString("0.00", INV)).Append("\r\n");
@@ -2480,7 +2479,7 @@ namespace FileTorravo
                 b.Append("Fenster.Status=").Append(kStatus != null && statusfeld != null
                     && lblHaupt != null && lblHaupt.Parent == statusfeld ? "1" : "0").Append("\r\n");
                 b.Append("Fenster.Faktor=").Append(Thema.Faktor.ToString("0.00", INV)).Append("\r\n");
-                Herkunft h = sig != null ? sig.Herkunft : null;
+                Herkunft h = pruefung != null ? pruefung.Herkunft : null;
                 b.Append("Herkunft.Zone=").Append((h == null ? -1 : h.Zone).ToString(INV)).Append("\r\n");
                 b.Append("Herkunft.Host=").Append(h == null ? "" : Sichtbar(h.Host)).Append("\r\n");
                 Ausgabe.Schreibe(aufruf.Bericht, b.ToString());
