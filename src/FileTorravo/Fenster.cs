@@ -1971,7 +1971,7 @@ namespace FileTorravo
                 if (v.Herausgeber.Length > 0) rSignierer.Feld.Text = v.Signierer + Sprache.T(" · vertrauenswürdiger Herausgeber ({0})", Sprache.T(v.Herausgeber));
                 satzGezeigt = v.Satz;
                 if (satzGezeigt != null)
-                    tipp.SetToolTip(rSignierer.Feld, Sichtbar(satzGezeigt.SignererDN)
+                    tipp.SetToolTip(rSignierer.Feld, Sichtbar(satzGezeigt.SigniererDN)
                         + (satzGezeigt.Kette.Length > 1
                             ? "\n" + Sprache.T("Kette") + ": " + Sichtbar(String.Join(" > ", satzGezeigt.Kette)) : ""));
 

@@ -51,15 +51,15 @@ namespace FileTorravo {
                 // Kanonisch throws FormatException on a disallowed field; the outer catch turns
                 // this into a rejected manifest.
                 string content = Kanonisch(d);
-                byte[] sig64;
-                try { sig64 = Convert.FromBase64String(sigB64); }
+                byte[] sigRoh;
+                try { sigRoh = Convert.FromBase64String(sigB64); }
                 catch { fehler = "Signatur nicht lesbar"; return null; }
                 bool gueltig;
                 // Verification comes before any field is read, so every value checked below is
                 // covered by the signature.
                 using (RSA rsa = RSA.Create()) {
                     rsa.FromXmlString(pub);
-                    gueltig = rsa.VerifyData(Encoding.UTF8.GetBytes(content), sig64, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+                    gueltig = rsa.VerifyData(Encoding.UTF8.GetBytes(content), sigRoh, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
                 }
                 if (!gueltig) { fehler = "Signatur ungueltig"; return null; }
 
@@ -84,14 +84,14 @@ namespace FileTorravo {
                 // accepted.
                 m.Sha256 = Feld(d, "sha256").ToLowerInvariant();
                 if (!Hex64(m.Sha256)) { fehler = "SHA-256 ungueltig"; return null; }
-                DateTime pub2;
+                DateTime veroeffentlicht;
                 // Only UTC with a literal 'Z' and optional milliseconds is accepted;
                 // AdjustToUniversal keeps the result in UTC for the comparison below.
-                if (!DateTime.TryParseExact(Feld(d, "published"), new string[] { "yyyy-MM-dd'T'HH:mm:ss'Z'", "yyyy-MM-dd'T'HH:mm:ss.fff'Z'" }, INV, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out pub2)) { fehler = "Zeitstempel ungueltig: " + Kurz(Feld(d, "published")); return null; }
+                if (!DateTime.TryParseExact(Feld(d, "published"), new string[] { "yyyy-MM-dd'T'HH:mm:ss'Z'", "yyyy-MM-dd'T'HH:mm:ss.fff'Z'" }, INV, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out veroeffentlicht)) { fehler = "Zeitstempel ungueltig: " + Kurz(Feld(d, "published")); return null; }
                 // One day of tolerance allows for clock skew on the client. Anything later is
                 // rejected.
-                if (pub2 > DateTime.UtcNow.AddDays(1)) { fehler = "Zeitstempel in der Zukunft: " + Kurz(Feld(d, "published")); return null; }
-                m.Veroeffentlicht = pub2;
+                if (veroeffentlicht > DateTime.UtcNow.AddDays(1)) { fehler = "Zeitstempel in der Zukunft: " + Kurz(Feld(d, "published")); return null; }
+                m.Veroeffentlicht = veroeffentlicht;
                 m.Hinweise = Feld(d, "notes");
                 if (m.Hinweise.Length > 0 && !m.Hinweise.StartsWith("https://", StringComparison.Ordinal)) { fehler = "notes ist keine https-Adresse"; return null; }
                 object rolO;
@@ -132,8 +132,8 @@ namespace FileTorravo {
                 string pfad = vor.Length > 0 ? vor + "." + name : name;
                 object wert = kv.Value;
                 if (wert == null) throw new FormatException("Feld " + pfad + " ist null");
-                Dictionary<string, object> untor = wert as Dictionary<string, object>;
-                if (untor != null) { Flach(untor, pfad, zeilen); continue; }
+                Dictionary<string, object> unterobjekt = wert as Dictionary<string, object>;
+                if (unterobjekt != null) { Flach(unterobjekt, pfad, zeilen); continue; }
                 string text;
                 // Only bool, int, long and string values are allowed. Floats, arrays and nulls
                 // throw, so every accepted field has one fixed text form.

@@ -448,20 +448,20 @@ namespace FileTorravo
             if (herkunft.Scheme != Uri.UriSchemeHttps || !herkunft.IsDefaultPort
                 || herkunft.Host != "downloads.ixretor.example") return null;
             grund = "gross";
-            if (laenge > 65536) return null;                  // höchstens 64 KiB
+            if (laenge > Manifest.HOECHSTENS_BYTES) return null;                // höchstens 64 KiB
             // One byte more than the limit shows an oversized body without reading all of it. A
             // body of exactly 65536 bytes passes; 65537 fails.
             byte[] puffer = new byte[65537];                  // mehr als das Höchstmaß annehmen, ohne die Antwort ganz zu lesen
             int k = 0, n;
             while (k < puffer.Length && (n = inhalt.Read(puffer, k, puffer.Length - k)) > 0) k += n;
             // Checked again here because the Content-Length header may be missing (-1) or wrong.
-            if (k > 65536) { grund = "gross"; return null; }  // übergroß
+            if (k > Manifest.HOECHSTENS_BYTES) { grund = "gross"; return null; }  // übergroß
             string text = Encoding.UTF8.GetString(puffer, 0, k);
             if (text.Length > 0 && text[0] == '\ufeff') text = text.Substring(1);   // Byte-Order-Mark
-            string mf;
-            Manifest m = Manifest.Lies(text, out mf);
+            string fehler;
+            Manifest m = Manifest.Lies(text, out fehler);
             // "ignatur" matches both "Signatur" and "signatur" in the manifest's error text.
-            if (m == null) { grund = (mf ?? "").IndexOf("ignatur", StringComparison.Ordinal) >= 0 ? "signatur" : "manifest"; return null; }
+            if (m == null) { grund = (fehler ?? "").IndexOf("ignatur", StringComparison.Ordinal) >= 0 ? "signatur" : "manifest"; return null; }
             grund = "aktuell";
             Stand s = new Stand();
             Version v = m.Version;

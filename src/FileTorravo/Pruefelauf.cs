@@ -354,7 +354,7 @@ namespace FileTorravo
             Signatur wirk = ok ? SigLeser.Waehle(greif, vt.SigIndex, vt.Fingerabdruck) : null;
             Zertifikatsatz su = ok ? vt.Satz : (greif != null ? greif.Satz : null);
             o["signierer"] = ok ? Leer(Fenster.Sichtbar(vt.Signierer)) : (greif != null ? Leer(Fenster.Sichtbar(greif.Signierer)) : null);
-            o["signierer_dn"] = su != null ? Leer(Fenster.Sichtbar(su.SignererDN)) : null;
+            o["signierer_dn"] = su != null ? Leer(Fenster.Sichtbar(su.SigniererDN)) : null;
             o["aussteller"] = ok ? Leer(Fenster.Sichtbar(vt.Aussteller)) : (greif != null ? Leer(Fenster.Sichtbar(greif.Aussteller)) : null);
             o["aussteller_dn"] = su != null ? Leer(Fenster.Sichtbar(su.AusstellerDN)) : null;
 

@@ -71,7 +71,7 @@ namespace FileTorravo
             try
             {
                 int laenge = 0;
-                if (!CryptDecodeObjectEx(1u, new IntPtr(16),
+                if (!CryptDecodeObjectEx(Zertifikatspeicher.X509_ASN_ENCODING, new IntPtr(16),
                         roh, roh.Length, 0x8000u, IntPtr.Zero, out block, ref laenge))
                 {
                     return new string[0];
@@ -290,11 +290,11 @@ namespace FileTorravo
                         {
                             break;
                         }
-                        byte[] roh2 = c.RawData;
-                        if (roh2 != null && roh2.Length > 0 &&
-                            roh2.Length <= 16384)
+                        byte[] gliedRoh = c.RawData;
+                        if (gliedRoh != null && gliedRoh.Length > 0 &&
+                            gliedRoh.Length <= 16384)
                         {
-                            kette.Add(roh2);
+                            kette.Add(gliedRoh);
                         }
                     }
                 }
@@ -440,13 +440,13 @@ namespace FileTorravo
                     // attributes die Zeit enthalten.
                     if (si.CounterSignerInfos.Count > 0)
                     {
-                        foreach (CryptographicAttributeObject a2 in si.CounterSignerInfos[0].SignedAttributes)
+                        foreach (CryptographicAttributeObject gegenAttr in si.CounterSignerInfos[0].SignedAttributes)
                         {
-                            if (a2.Oid.Value == OidSignaturzeit && a2.Values.Count > 0)
+                            if (gegenAttr.Oid.Value == OidSignaturzeit && gegenAttr.Values.Count > 0)
                             {
                                 // The signing time is converted to UTC so that both timestamp
                                 // sources share one time base.
-                                s.Zeit = new Pkcs9SigningTime(a2.Values[0].RawData).SigningTime.ToUniversalTime();
+                                s.Zeit = new Pkcs9SigningTime(gegenAttr.Values[0].RawData).SigningTime.ToUniversalTime();
                                 s.HatZeit = true;
                                 s.ZeitArt = "Gegensignatur";
                             }

@@ -14,7 +14,7 @@ namespace FileTorravo
 
         private static readonly System.Globalization.CultureInfo INV = System.Globalization.CultureInfo.InvariantCulture;
 
-        public string SignererDN = "";
+        public string SigniererDN = "";
         public string AusstellerDN = "";
         public string Verfahren = "";
         public string Schluessel = "";
@@ -37,7 +37,7 @@ namespace FileTorravo
                 var s = new Zertifikatsatz();
                 using (var blatt = new System.Security.Cryptography.X509Certificates.X509Certificate2(roh))
                 {
-                    s.SignererDN = blatt.Subject ?? "";
+                    s.SigniererDN = blatt.Subject ?? "";
                     s.AusstellerDN = blatt.Issuer ?? "";
                     // Uppercase keeps the hex display uniform, whatever case the property returns.
                     s.Fingerabdruck = (blatt.Thumbprint ?? "").ToUpperInvariant();
@@ -57,22 +57,22 @@ namespace FileTorravo
                     }
                     catch { }
                 }
-                var ketten = new List<string>();
+                var namen = new List<string>();
                 if (kette != null)
-                    foreach (var beitr in kette)
+                    foreach (var glied in kette)
                     {
                         // At most 16 names are kept. Empty and undecodable entries are skipped and
                         // don't use up a slot.
-                        if (ketten.Count >= KETTE_HOECHSTENS) break;
-                        if (beitr == null || beitr.Length == 0) continue;
+                        if (namen.Count >= KETTE_HOECHSTENS) break;
+                        if (glied == null || glied.Length == 0) continue;
                         try
                         {
-                            using (var c = new System.Security.Cryptography.X509Certificates.X509Certificate2(beitr))
-                                ketten.Add(c.GetNameInfo(System.Security.Cryptography.X509Certificates.X509NameType.SimpleName, false) ?? "");
+                            using (var c = new System.Security.Cryptography.X509Certificates.X509Certificate2(glied))
+                                namen.Add(c.GetNameInfo(System.Security.Cryptography.X509Certificates.X509NameType.SimpleName, false) ?? "");
                         }
                         catch { }
                     }
-                s.Kette = ketten.ToArray();
+                s.Kette = namen.ToArray();
                 return s;
             }
             catch { return null; }
@@ -112,7 +112,7 @@ namespace FileTorravo
         {
             return new List<string[]>
             {
-                new[] { "Herausgeber (DN)", SignererDN },
+                new[] { "Herausgeber (DN)", SigniererDN },
                 new[] { "Aussteller (DN)", AusstellerDN },
                 new[] { "Kette", string.Join(" > ", Kette) },
                 new[] { "Verfahren", Verfahren + (Schluessel.Length > 0 ? " · " + Schluessel : "") },
