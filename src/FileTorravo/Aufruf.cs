@@ -21,7 +21,7 @@ namespace FileTorravo
         public string Signierer = "";
         public string Fingerabdruck = "";
         public string Json = "";
-        public int Zeit = 120;
+        public int Zeit = Pruefelauf.ZEIT_VORGABE;
         public bool Pruefe = false;
         public string Diagnose = "";
         private readonly List<string> stuecke = new List<string>();

@@ -20,7 +20,7 @@ namespace FileTorravo
             string zwischen;
             using (Process p = Process.GetCurrentProcess())
                 zwischen = ziel + ".teil-" + p.Id.ToString(CultureInfo.InvariantCulture);
-            bool ausgesetzt = false;
+            bool angelegt = false;
             try
             {
                 // CreateNew fails if the temporary file already exists, so a file that is already
@@ -29,14 +29,14 @@ namespace FileTorravo
                 {
                     // Set only after this process has created the file, so the cleanup below never
                     // deletes a file that belongs to someone else.
-                    ausgesetzt = true;
+                    angelegt = true;
                     fs.Write(daten, 0, daten.Length);
                 }
                 // Move fails if the target has appeared in the meantime, so the no-overwrite rule
                 // still holds.
                 File.Move(zwischen, ziel);
             }
-            catch { if (ausgesetzt) { try { File.Delete(zwischen); } catch { } } throw; }
+            catch { if (angelegt) { try { File.Delete(zwischen); } catch { } } throw; }
         }
 
         /// <summary>Text als UTF-8 ohne BOM.</summary>

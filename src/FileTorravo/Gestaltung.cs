@@ -321,7 +321,7 @@ namespace FileTorravo
                     finally{ g.ReleaseHdc(dc); }
                 }
 
-                Rectangle wer = new Rectangle(0,0,b,h);
+                Rectangle ausschnitt = new Rectangle(0,0,b,h);
                 V.RECT sicht;
                 // Attribute 9 is DWMWA_EXTENDED_FRAME_BOUNDS, the visible frame without the
                 // invisible resize border that GetWindowRect includes. A nonzero HRESULT keeps the
@@ -335,8 +335,8 @@ namespace FileTorravo
                                                      sicht.R-rand.L, sicht.B-rand.T);
                     // Clipping to the bitmap keeps Clone from getting a rectangle outside the
                     // image. An empty result falls back to the whole capture.
-                    s.Intersect(wer);
-                    if(s.Width>0 && s.Height>0) wer = s;
+                    s.Intersect(ausschnitt);
+                    if(s.Width>0 && s.Height>0) ausschnitt = s;
                 }
 
                 // GetFullPath lets a relative file name resolve against the current directory, so
@@ -346,10 +346,10 @@ namespace FileTorravo
 
                 // Copying to 24 bpp drops the alpha channel, so areas PrintWindow leaves
                 // transparent do not end up see-through in the PNG.
-                using(Bitmap zu = bmp.Clone(wer, System.Drawing.Imaging.PixelFormat.Format24bppRgb))
+                using(Bitmap zugeschnitten = bmp.Clone(ausschnitt, System.Drawing.Imaging.PixelFormat.Format24bppRgb))
                 using(System.IO.MemoryStream ms = new System.IO.MemoryStream())
                 {
-                    zu.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+                    zugeschnitten.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
                     Ausgabe.Schreibe(pfad, ms.ToArray());
                 }
             }

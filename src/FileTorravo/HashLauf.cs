@@ -146,10 +146,10 @@ namespace FileTorravo {
                 // cancel flag before each read, so a cancellation takes effect after at most one 4
                 // MB block.
                 while (!abbruch && (n = fs.Read(puffer, 0, puffer.Length)) > 0) {
-                    int danach = n;
+                    int blockLaenge = n;
                     // mehrere Verfahren rechnen parallel, der Datenträger wird trotzdem nur einmal gelesen
                     Parallel.For(0, algos.Length, i => {
-                        if (algos[i] != null) algos[i].TransformBlock(puffer, 0, danach, null, 0);
+                        if (algos[i] != null) algos[i].TransformBlock(puffer, 0, blockLaenge, null, 0);
                     });
                     Interlocked.Add(ref gelesen, n);
                 }
@@ -170,11 +170,11 @@ namespace FileTorravo {
                         ergebnis[i] = BitConverter.ToString(algos[i].Hash).Replace("-", "");
                     }
                 }
-                long enden = laenge;
-                bool g = false, sp = false;
+                long laengeNachher = laenge;
+                bool verschwunden = false, geaendert = false;
                 if (stand != null) {
                     if (!stand.Fest) {
-                        sp = stand.Veraendert(out g, out enden);
+                        geaendert = stand.Veraendert(out verschwunden, out laengeNachher);
                     } else {
                         // With a fixed snapshot, changes are not checked. The code only records
                         // whether the snapshot belongs to a different file than the one at pfad.
@@ -182,15 +182,15 @@ namespace FileTorravo {
                     }
                 } else {
                     info.Refresh();
-                    g = !info.Exists;
-                    if (!g) enden = info.Length;
+                    verschwunden = !info.Exists;
+                    if (!verschwunden) laengeNachher = info.Length;
                     // The file counts as changed if it disappeared, or if its length or last write
                     // time differs from what was seen before reading.
-                    sp = g || enden != laenge || info.LastWriteTimeUtc != stempel;
+                    geaendert = verschwunden || laengeNachher != laenge || info.LastWriteTimeUtc != stempel;
                 }
-                Interlocked.Exchange(ref endlaenge, enden);
-                geloescht = g;
-                veraendert = sp;
+                Interlocked.Exchange(ref endlaenge, laengeNachher);
+                geloescht = verschwunden;
+                veraendert = geaendert;
                 sekunden = uhr.Elapsed.TotalSeconds;
                 zustand = 2;
             } catch (Exception ex) {

@@ -38,8 +38,8 @@ internal class Hilfefenster : Dialogfenster
         logo = new Firmenlogo();
         // The logo is 40 high and keeps its aspect ratio; the title and version lines get the
         // width left of it plus a 12 gap.
-        double w = 40 * logo.Seitenverhaeltnis;
-        Bau.Platz(logo, B - 20 - w, y + 1, w, 40);
+        double w = Firmenlogo.HOEHE * logo.Seitenverhaeltnis;
+        Bau.Platz(logo, B - 20 - w, y + 1, w, Firmenlogo.HOEHE);
         Controls.Add(logo);
         double andereBreite = B - 40 - w - 12;
 
@@ -211,11 +211,11 @@ internal class Hilfefenster : Dialogfenster
             // Indexed by test state 1..7; index 0 is never read because Stand > 0. States 5 and 6
             // give "", which reads as not yet checked, and state 5 also turns the search off
             // below.
-            string[] stand = ["", "neuer", "aktuell", "unerreichbar", "proxy", "", "", "aktuell"];
-            ergebnis = stand[aufruf.Stand];
+            string[] gestellt = ["", "neuer", "aktuell", "unerreichbar", "proxy", "", "", "aktuell"];
+            ergebnis = gestellt[aufruf.Stand];
             bekannt = "46.11.9";
         }
-        string noch = "";
+        string einzelheit;
         bool erlaubt = aufruf.Pruefmodus && aufruf.Stand > 0 ? aufruf.Stand != 5
             : Netz.Erlaubt("UpdatePruefung");
         // Only a setting fixed by policy counts as switched off by the administrator; test mode
@@ -226,14 +226,14 @@ internal class Hilfefenster : Dialogfenster
         // Any refresh ends a running check, including the one forced by the 15-second timeout in
         // Takt.
         wartet = false;
-        string text = Standtext(ergebnis, bekannt, geprueft, erlaubt, out noch);
+        string text = Standtext(ergebnis, bekannt, geprueft, erlaubt, out einzelheit);
         if (!erlaubt && gesperrt)
         {
             text = Sprache.T("Suche ausgeschaltet – vom Administrator");
         }
         stand.Zeige(ergebnis == "neuer" && erlaubt ? 1 : 0, text);
         stand.AccessibleName = text;
-        standEinzel.Text = noch;
+        standEinzel.Text = einzelheit;
         download.Visible = ergebnis == "neuer" && erlaubt;
         // The button stays disabled in test mode even when the faked state allows searching.
         pruefen.Enabled = erlaubt && !aufruf.Pruefmodus;
@@ -339,9 +339,8 @@ internal class Hilfefenster : Dialogfenster
             string ergebnis;
             try
             {
-                // Checks at most 512 MiB (536,870,912 bytes) of the executable; the long literal
-                // keeps the product in 64-bit arithmetic.
-                Vertrauen v = Pruefer.Pruefe(Application.ExecutablePath, 512L * 1024 * 1024, null);
+                // Prüft wie der Hauptlauf höchstens KATALOG_GRENZE (512 MiB) der Programmdatei.
+                Vertrauen v = Pruefer.Pruefe(Application.ExecutablePath, Fenster.KATALOG_GRENZE, null);
                 ergebnis = v.Fehler.Length > 0 ? v.Fehler
                     : v.Status + (v.Signierer.Length > 0 ? " · " + v.Signierer : "");
             }

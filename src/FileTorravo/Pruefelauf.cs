@@ -51,7 +51,7 @@ namespace FileTorravo
             // unless the worker has already finished; the worker thread is a background thread and
             // is not stopped, so it may still be writing into stand after this point.
             bool zeit = !th.Join(TimeSpan.FromSeconds(Math.Max(0, a.Zeit)));
-            var gruende = new List<string>();
+            List<string> gruende;
             // The verdict is formed before the report is written, so a failure to write the JSON
             // can only raise the code to 2 and add "ausgabe", never lower it.
             int code = Urteil(a, stand, zeit, out gruende);
@@ -75,7 +75,7 @@ namespace FileTorravo
             {
                 // The own program file is checked like any other, with the same size limit as the
                 // main run.
-                Vertrauen v = Pruefer.Pruefe(Application.ExecutablePath, 536870912L);
+                Vertrauen v = Pruefer.Pruefe(Application.ExecutablePath, Fenster.KATALOG_GRENZE);
                 vt = v.Fehler.Length > 0 ? v.Fehler : v.Status + (v.Status == "Valid" && v.Signierer.Length > 0 ? " · " + v.Signierer : "");
             }
             catch (Exception x) { vt = Fehlertext.Zu(x); }
@@ -126,7 +126,7 @@ namespace FileTorravo
                 sig.IsBackground = true;
                 sig.Name = "Signaturblock";
                 sig.Start();
-                Vertrauen vt = Pruefer.Pruefe(zugriff, 536870912L, s.Datei);
+                Vertrauen vt = Pruefer.Pruefe(zugriff, Fenster.KATALOG_GRENZE, s.Datei);
                 if (vt.Art == "Katalog" && vt.Katalog.Length > 0)
                 {
                     // For catalog signing the embedded block says nothing; the catalog file itself
@@ -199,16 +199,16 @@ namespace FileTorravo
 
             bool ok = vt.Status == "Valid";
             // Revocation is looked at only for a valid chain.
-            string spf = ok ? Fenster.Sperrfall(vt.Sperrlage, vt.SperrlageHeute) : "";
+            string sperrfall = ok ? Fenster.Sperrfall(vt.Sperrlage, vt.SperrlageHeute) : "";
             // Revoked at signing time counts as invalid for the signer and fingerprint checks
             // below; revoked only since then is code 1 but keeps ok.
-            if (ok && spf == "gesperrt")
+            if (ok && sperrfall == "gesperrt")
             {
                 gruende.Add("widerruf");
                 code = 1;
                 ok = false;
             }
-            else if (ok && spf == "inzwischen")
+            else if (ok && sperrfall == "inzwischen")
             {
                 gruende.Add("inzwischen");
                 code = 1;
@@ -352,32 +352,32 @@ namespace FileTorravo
             // For catalog signing the catalog's own signature supplies the fallback details.
             Signatur greif = (vt != null && vt.Art == "Katalog" && s.KatSig != null) ? s.KatSig : sig;
             Signatur wirk = ok ? SigLeser.Waehle(greif, vt.SigIndex, vt.Fingerabdruck) : null;
-            Zertifikatsatz su = ok ? vt.Satz : (greif != null ? greif.Satz : null);
+            Zertifikatsatz satz = ok ? vt.Satz : (greif != null ? greif.Satz : null);
             o["signierer"] = ok ? Leer(Fenster.Sichtbar(vt.Signierer)) : (greif != null ? Leer(Fenster.Sichtbar(greif.Signierer)) : null);
-            o["signierer_dn"] = su != null ? Leer(Fenster.Sichtbar(su.SigniererDN)) : null;
+            o["signierer_dn"] = satz != null ? Leer(Fenster.Sichtbar(satz.SigniererDN)) : null;
             o["aussteller"] = ok ? Leer(Fenster.Sichtbar(vt.Aussteller)) : (greif != null ? Leer(Fenster.Sichtbar(greif.Aussteller)) : null);
-            o["aussteller_dn"] = su != null ? Leer(Fenster.Sichtbar(su.AusstellerDN)) : null;
+            o["aussteller_dn"] = satz != null ? Leer(Fenster.Sichtbar(satz.AusstellerDN)) : null;
 
             var kette = new List<string>();
-            if (su != null) foreach (var k in su.Kette) kette.Add(Fenster.Sichtbar(k));
+            if (satz != null) foreach (var k in satz.Kette) kette.Add(Fenster.Sichtbar(k));
             o["kette"] = kette.ToArray();
-            o["verfahren"] = su != null ? Leer(su.Verfahren) : null;
-            o["schluessel"] = su != null ? Leer(su.Schluessel) : null;
+            o["verfahren"] = satz != null ? Leer(satz.Verfahren) : null;
+            o["schluessel"] = satz != null ? Leer(satz.Schluessel) : null;
             o["fingerabdruck_sha1"] = ok ? Klein(vt.Fingerabdruck) : (greif != null ? Klein(greif.Fingerabdruck) : null);
-            o["seriennummer"] = su != null ? Klein(su.Seriennummer) : null;
-            o["gueltig_von"] = su != null ? Zeitpunkt(su.GueltigVon) : null;
+            o["seriennummer"] = satz != null ? Klein(satz.Seriennummer) : null;
+            o["gueltig_von"] = satz != null ? Zeitpunkt(satz.GueltigVon) : null;
             o["gueltig_bis"] = ok ? Zeitpunkt(vt.GueltigBis)
                 : (greif != null && greif.Fingerabdruck.Length > 0 ? Zeitpunkt(greif.GueltigBis) : null);
-            o["richtlinie"] = su != null ? su.Art : null;
+            o["richtlinie"] = satz != null ? satz.Art : null;
 
             var zs = new Dictionary<string, object>();
             // When ok but no matching signature was picked, no timestamp details are taken from an
             // unrelated one.
-            Signatur psi = wirk ?? (ok ? null : greif);
-            zs["art"] = psi != null && psi.HatZeit ? Leer(psi.ZeitArt) : null;
-            zs["stelle"] = psi != null && psi.HatZeit ? Leer(Fenster.Sichtbar(psi.Zeitstempelstelle)) : null;
+            Signatur zeitSignatur = wirk ?? (ok ? null : greif);
+            zs["art"] = zeitSignatur != null && zeitSignatur.HatZeit ? Leer(zeitSignatur.ZeitArt) : null;
+            zs["stelle"] = zeitSignatur != null && zeitSignatur.HatZeit ? Leer(Fenster.Sichtbar(zeitSignatur.Zeitstempelstelle)) : null;
             zs["zeit"] = (ok && vt.HatZeit) ? Zeitpunkt(vt.Zeit.ToLocalTime())
-                : (psi != null && psi.HatZeit ? Zeitpunkt(psi.Zeit.ToLocalTime()) : null);
+                : (zeitSignatur != null && zeitSignatur.HatZeit ? Zeitpunkt(zeitSignatur.Zeit.ToLocalTime()) : null);
             zs["angenommen"] = ok ? (object) vt.HatZeit : null;
             o["zeitstempel"] = zs;
             o["sperrlage_signaturzeit"] = ok ? Leer(vt.Sperrlage) : null;
@@ -388,7 +388,7 @@ namespace FileTorravo
             o["widerruf_grund"] = null;
             o["vertrauenswuerdiger_herausgeber"] = (ok && vt.Herausgeber.Length > 0) ? vt.Herausgeber.ToLowerInvariant() : null;
 
-            var eps = new List<object>();
+            var eintraege = new List<object>();
             var alle = sig != null ? sig.Alle : null;
             if (alle != null)
                 for (int i = 0; i < alle.Length && i < 8; i++)
@@ -401,9 +401,9 @@ namespace FileTorravo
                     // Genau die Signatur, die geprüft wurde.
                     e["geprueft"] = ok && vt.Art != "Katalog" && i == vt.SigIndex
                         && string.Equals(x.Fingerabdruck, vt.Fingerabdruck, StringComparison.OrdinalIgnoreCase);
-                    eps.Add(e);
+                    eintraege.Add(e);
                 }
-            o["signaturen"] = eps.ToArray();
+            o["signaturen"] = eintraege.ToArray();
             return o;
         }
     }

@@ -42,9 +42,9 @@ namespace FileTorravo
                 if (!Zerlege(z, out hex, out name)) continue;
                 // Every parsable line lands in andere, so a single-file sidecar with one named
                 // line for another file still counts as the only hash.
-                var zweig = new string[] { hex, z };
-                andere.Add(zweig);
-                if (name != null && string.Equals(Norm(name), norm, StringComparison.OrdinalIgnoreCase)) passend.Add(zweig);
+                var eintrag = new string[] { hex, z };
+                andere.Add(eintrag);
+                if (name != null && string.Equals(Norm(name), norm, StringComparison.OrdinalIgnoreCase)) passend.Add(eintrag);
             }
             if (passend.Count == 1) { zeile = passend[0][1]; return passend[0][0]; }
             // Two lines for the same name give no result rather than a guess, even if both carry
@@ -140,7 +140,7 @@ namespace FileTorravo
                 string dir = Path.GetDirectoryName(d);
                 string name = Path.GetFileName(d);
                 if (string.IsNullOrEmpty(dir) || string.IsNullOrEmpty(name)) return null;
-                Fund erstTausend = null;
+                Fund ersterOhneTreffer = null;
                 foreach (string s in EINZEL)
                 {
                     Fund f = Pruefe(Path.Combine(dir, name + s), name, true, stand);
@@ -149,7 +149,7 @@ namespace FileTorravo
                         if (f.Hex.Length > 0) return f;
                         // A sidecar that was read but held no match is kept, so the caller can say
                         // one exists.
-                        if (erstTausend == null) erstTausend = f;
+                        if (ersterOhneTreffer == null) ersterOhneTreffer = f;
                     }
                 }
                 foreach (string s in SAMMEL)
@@ -158,10 +158,10 @@ namespace FileTorravo
                     if (f != null)
                     {
                         if (f.Hex.Length > 0) return f;
-                        if (erstTausend == null) erstTausend = f;
+                        if (ersterOhneTreffer == null) ersterOhneTreffer = f;
                     }
                 }
-                return erstTausend;
+                return ersterOhneTreffer;
             }
             catch { return null; }
         }
