@@ -104,17 +104,17 @@ namespace ZenlaLia
 			// For list entries, the fill covers both the hovered and the chosen entry, while the
 			// accent strip marks only the chosen one. For plain entries, both follow the hover.
 			Menueeintrag n=e.Item.Tag as Menueeintrag;
-			bool lis=n!=null&&n.Liste;
-			bool gew=e.Item.Selected||(lis&&n.Gewaehlt);
-			bool ang=lis?n.Gewaehlt:e.Item.Selected;
-			if(gew)
+			bool liste=n!=null&&n.Liste;
+			bool hinterlegt=e.Item.Selected||(liste&&n.Gewaehlt);
+			bool streifen=liste?n.Gewaehlt:e.Item.Selected;
+			if(hinterlegt)
 			{
 				g.SmoothingMode=System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
-				if(lis)
+				if(liste)
 					g.PixelOffsetMode=System.Drawing.Drawing2D.PixelOffsetMode.Half;
 				Thema.Fuelle(g,new RectangleF(Thema.F(4),1,e.Item.Width-Thema.F(8),e.Item.Height-2),
 					Thema.F(4),Thema.FeldHover);
-				if(ang)
+				if(streifen)
 				{
 					float h=Thema.F(16),z=(e.Item.Height-h)/2;
 					Thema.Fuelle(g,new RectangleF(Thema.F(6),z,Thema.F(3),h),Thema.F(1.5f),
@@ -124,7 +124,7 @@ namespace ZenlaLia
 				Klappliste km=e.ToolStrip as Klappliste;
 				// The outline appears only while the menu is being driven from the keyboard, so
 				// hovering with the mouse does not show it.
-				if(lis&&e.Item.Selected&&km!=null&&km.Tastatur)
+				if(liste&&e.Item.Selected&&km!=null&&km.Tastatur)
 				{
 					float fd=Thema.F(2);
 					Thema.Umriss(g,new RectangleF(fd+1,1,e.Item.Width-2*fd-2,e.Item.Height-2),
@@ -168,23 +168,23 @@ namespace ZenlaLia
 		{
 			// The Right flag marks the shortcut text, which is drawn right-aligned in the smaller
 			// secondary font and gets no icon.
-			bool fot=(e.TextFormat&TextFormatFlags.Right)!=0;
+			bool kurztaste=(e.TextFormat&TextFormatFlags.Right)!=0;
 			// The text indents by an extra column for every entry as soon as any entry in the menu
 			// carries an icon, so labels line up. An entry Width of at least 1 keeps the rectangle
 			// valid when items are narrow.
-			int wp=Thema.S(RAND)+(!fot&&e.ToolStrip!=null&&MitZeichen(e.ToolStrip)?Thema.S(SPALTE):0);
-				Rectangle r=new Rectangle(wp,0,Math.Max(1,e.Item.Width-Thema.S(RAND)-wp),e.Item.Height);
-			Font f=fot?Thema.Schriftart(NEBEN,false,false):e.TextFont;
-			Color c=fot?Thema.Text2
+			int einzug=Thema.S(RAND)+(!kurztaste&&e.ToolStrip!=null&&MitZeichen(e.ToolStrip)?Thema.S(SPALTE):0);
+				Rectangle r=new Rectangle(einzug,0,Math.Max(1,e.Item.Width-Thema.S(RAND)-einzug),e.Item.Height);
+			Font f=kurztaste?Thema.Schriftart(NEBEN,false,false):e.TextFont;
+			Color c=kurztaste?Thema.Text2
 				:(!e.Item.Enabled?Sperre.Schrift(Thema.Text,
 					e.Item.Selected?Thema.FeldHover:Thema.Feld):Thema.Text);
-			TextFormatFlags fl=(fot?TextFormatFlags.Right:TextFormatFlags.Left)|TextFormatFlags.VerticalCenter
+			TextFormatFlags fl=(kurztaste?TextFormatFlags.Right:TextFormatFlags.Left)|TextFormatFlags.VerticalCenter
 				|TextFormatFlags.SingleLine|TextFormatFlags.NoPadding|TextFormatFlags.HidePrefix;
 			TextRenderer.DrawText(e.Graphics,e.Text,f,r,c,fl);
 
 			Menueeintrag n=e.Item.Tag as Menueeintrag;
 			// The icon and shield are drawn only once per item, during the main text call.
-			if(fot||n==null)
+			if(kurztaste||n==null)
 				return;
 			if(n.Bild!=null)
 			{

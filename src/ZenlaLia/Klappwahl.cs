@@ -68,15 +68,15 @@ namespace ZenlaLia
 			Klappliste m=new Klappliste();
 			m.Tastatur=tastatur;
 			m.Renderer=new Menuezeichner();
-			((Control)m).Font=Font;
+			m.Font=Font;
 			m.ShowImageMargin=false;m.ShowCheckMargin=false;
 			m.Padding=new Padding(1,0,1,0);m.DropShadowEnabled=true;
 			m.AccessibleName=AccessibleName;
-			((Control)m).HandleCreated+=delegate
-			  {Fensterecken.Runde(((Control)m).Handle,ColorTranslator.ToWin32(Thema.FeldRand));};
-			((ToolStripDropDown)m).Opened+=delegate
+			m.HandleCreated+=delegate
+			  {Fensterecken.Runde(m.Handle,ColorTranslator.ToWin32(Thema.FeldRand));};
+			m.Opened+=delegate
 			  {Menuezeichner.Runde(m);};
-			((ToolStripDropDown)m).Closed+=delegate
+			m.Closed+=delegate
 			  {offen=false;Invalidate();Melde();};
 			// The list starts left of the field by S(14)-S(TEXT) so the item text, padded by
 			// S(14), lines up with the field text at S(TEXT).
@@ -189,8 +189,7 @@ namespace ZenlaLia
 		  {ueber=false;Invalidate();}
 		protected override Boolean IsInputKey(Keys k)
 		  {
-			Keys s=k&Keys.KeyCode;
-			switch(s)
+			switch(k&Keys.KeyCode)
 			  {
 				case Keys.Down:case Keys.Up:case Keys.Right:case Keys.Left:case Keys.Home:
 				case Keys.End:case Keys.Return:
@@ -273,8 +272,8 @@ namespace ZenlaLia
 			Thema.Fuelle(g,r,Thema.F(4),f);
 			// The accent outline also shows while the list is open, even when focus cues are
 			// hidden.
-			Boolean km=(Focused && ShowFocusCues || offen) && Enabled;
-			if(km)
+			Boolean akzentRand=(Focused && ShowFocusCues || offen) && Enabled;
+			if(akzentRand)
 			  {
 				Single kd=Math.Max(2,Thema.F(1.5F));
 				g.PixelOffsetMode=PixelOffsetMode.Half;
@@ -300,8 +299,8 @@ namespace ZenlaLia
 				  (Height-gr)/2,gr,gr),w,Thema.F(1.5F),false);
 				}
 			g.SmoothingMode=SmoothingMode.None;
-			String ku=SelectedItem==null?"":Convert.ToString(SelectedItem);
-			Int32 kl=Thema.S(TEXT+Bildspalte);
+			String anzeige=SelectedItem==null?"":Convert.ToString(SelectedItem);
+			Int32 textLinks=Thema.S(TEXT+Bildspalte);
 			if(Vorschau!=null && SelectedIndex>=0)
 			  {
 				Int32 vg=Thema.S(16);
@@ -322,7 +321,7 @@ namespace ZenlaLia
 					 }
 				 }
 				 }
-			Thema.Schreibe(g,ku,Font,new Rectangle(kl,0,Math.Max(1,Width-wl-kl),Height),
+			Thema.Schreibe(g,anzeige,Font,new Rectangle(textLinks,0,Math.Max(1,Width-wl-textLinks),Height),
 			  s,false,false);
 			}
 		}

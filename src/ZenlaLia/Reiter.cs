@@ -26,7 +26,7 @@ namespace ZenlaLia
 			AccessibleRole=AccessibleRole.PageTabList;
 		}
 
-		private EventHandler bc;
+		private EventHandler indexGeaendert;
 		/// <summary>
 		/// Subscribing and unsubscribing swap the delegate with compare-and-exchange, retrying
 		/// whenever another thread changed it in between, so concurrent calls lose no handler.
@@ -35,27 +35,27 @@ namespace ZenlaLia
 		{
 			add
 			{
-				EventHandler a=bc;
+				EventHandler gelesen=indexGeaendert;
 				EventHandler alt;
 				do
 				{
-					alt=a;
-					EventHandler b=(EventHandler)Delegate.Combine(alt,value);
-					a=System.Threading.Interlocked.CompareExchange(ref bc,b,alt);
+					alt=gelesen;
+					EventHandler neu=(EventHandler)Delegate.Combine(alt,value);
+					gelesen=System.Threading.Interlocked.CompareExchange(ref indexGeaendert,neu,alt);
 				}
-				while(a!=alt);
+				while(gelesen!=alt);
 			}
 			remove
 			{
-				EventHandler a=bc;
+				EventHandler gelesen=indexGeaendert;
 				EventHandler alt;
 				do
 				{
-					alt=a;
-					EventHandler b=(EventHandler)Delegate.Remove(alt,value);
-					a=System.Threading.Interlocked.CompareExchange(ref bc,b,alt);
+					alt=gelesen;
+					EventHandler neu=(EventHandler)Delegate.Remove(alt,value);
+					gelesen=System.Threading.Interlocked.CompareExchange(ref indexGeaendert,neu,alt);
 				}
-				while(a!=alt);
+				while(gelesen!=alt);
 			}
 		}
 
@@ -85,9 +85,9 @@ namespace ZenlaLia
 				}
 				// The event is raised only after index, repaint and accessibility state are
 				// updated, so handlers read a consistent SelectedIndex.
-				if(bc!=null)
+				if(indexGeaendert!=null)
 				{
-					bc(this,EventArgs.Empty);
+					indexGeaendert(this,EventArgs.Empty);
 				}
 			}
 		}
@@ -240,10 +240,10 @@ namespace ZenlaLia
 			Rectangle[] f=Felder();
 			g.SmoothingMode=System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
 
-			// The stroke is at least 2 px thick even at small scale. hp is half the length of the
+			// The stroke is at least 2 px thick even at small scale. halbeLaenge is half the length of the
 			// centred line.
 			float dick=Math.Max(2f,Thema.F(3f));
-			float hp=Thema.F(6.5f);
+			float halbeLaenge=Thema.F(6.5f);
 			for(int i=0;i<f.Length;i++)
 			{
 				bool akt=i==index;
@@ -263,7 +263,7 @@ namespace ZenlaLia
 					{
 						stift.StartCap=System.Drawing.Drawing2D.LineCap.Round;
 						stift.EndCap=System.Drawing.Drawing2D.LineCap.Round;
-						g.DrawLine(stift,mx-hp,y,mx+hp,y);
+						g.DrawLine(stift,mx-halbeLaenge,y,mx+halbeLaenge,y);
 					}
 				}
 

@@ -19,7 +19,7 @@ namespace ZenlaLia
 				p.AddBezier(mx,y+h*0.97f,x+b*0.28f,y+h*0.84f,x+b*0.1f,y+h*0.62f,x+b*0.1f,y+h*0.18f);
 				p.CloseFigure();
 				// Vier Felder, blau und gelb über Kreuz.
-				Region alt2=g.Clip;
+				Region alterAusschnitt=g.Clip;
 				g.SetClip(p,CombineMode.Intersect);
 				using(SolidBrush blau=new SolidBrush(Color.FromArgb(0x1E,0x5A,0xC8)))
 				using(SolidBrush gelb=new SolidBrush(Color.FromArgb(0xF5,0xC2,0x1B)))
@@ -29,7 +29,7 @@ namespace ZenlaLia
 					g.FillRectangle(gelb,x,my,mx-x,y+h-my);
 					g.FillRectangle(blau,mx,my,x+b-mx,y+h-my);
 				}
-				g.Clip=alt2;
+				g.Clip=alterAusschnitt;
 				using(Pen s=new Pen(Color.FromArgb(0x33,0x3F,0x55),Math.Max(1f,b/16f)))g.DrawPath(s,p);
 			}
 			g.SmoothingMode=alt;
