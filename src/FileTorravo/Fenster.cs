@@ -1890,7 +1890,7 @@ namespace FileTorravo
                 case "HashMismatch":
                     // Only this one code means changed content; other codes with HashMismatch
                     // point to a damaged block.
-                    kurz = Sprache.T(v.Code != -2146869232
+                    kurz = Sprache.T(v.Code != Pruefer.TRUST_E_BAD_DIGEST
                         ? "Ungültig: Signaturblock beschädigt"
                         : "Ungültig: Inhalt nach dem Signieren verändert");
                     status = kurz + " (HashMismatch)";

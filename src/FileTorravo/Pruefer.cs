@@ -15,7 +15,7 @@ namespace FileTorravo
         private const int TRUST_E_SUBJECT_FORM_UNKNOWN = unchecked((int)0x800B0003);
         private const int TRUST_E_NOSIGNATURE = unchecked((int)0x800B0100);
         private const int TRUST_E_EXPLICIT_DISTRUST = unchecked((int)0x800B0111);
-        private const int TRUST_E_BAD_DIGEST = unchecked((int)0x80096010);
+        internal const int TRUST_E_BAD_DIGEST = unchecked((int)0x80096010);
         private const int CRYPT_E_BAD_MSG = unchecked((int)0x8009200D);
         private const int NTE_BAD_ALGID = unchecked((int)0x80090008);
         private const int CRYPT_E_REVOKED = unchecked((int)0x80092010);
