@@ -80,10 +80,10 @@ namespace FileTorravo
         internal static double Hoehe(double t)
         {
             double[] d = Masse(t);
-            double tk = d[2], tz = d[3], fh = d[4], pu = d[5], ka = d[6], rd = d[7], vg = d[8], h5 = d[9];
+            double kt = d[2], zeilenTakt = d[3], fh = d[4], pu = d[5], ka = d[6], rd = d[7], vg = d[8], h512 = d[9];
             // The sum of the heights of the four cards with their gaps. It has to match the y
             // values and card heights in Baue, otherwise the window and the content drift apart.
-            return ka + (tk + tz + fh + pu) + ka + (tk + 5 * tz + fh + 8 + fh + pu) + ka + (tk + 3 * tz + h5 + vg + fh + pu) + rd + Fusshoehe(t);
+            return ka + (kt + zeilenTakt + fh + pu) + ka + (kt + 5 * zeilenTakt + fh + 8 + fh + pu) + ka + (kt + 3 * zeilenTakt + h512 + vg + fh + pu) + rd + Fusshoehe(t);
         }
 
         internal static bool Plane(double frei, out double luft)
