@@ -448,7 +448,7 @@ namespace FileTorravo
             if (herkunft.Scheme != Uri.UriSchemeHttps || !herkunft.IsDefaultPort
                 || herkunft.Host != "downloads.ixretor.example") return null;
             grund = "gross";
-            if (laenge > Manifest.HOECHSTENS_BYTES) return null;                // höchstens 64 KiB
+            if (laenge > Manifest.HOECHSTENS_BYTES) return null;  // höchstens 64 KiB
             // One byte more than the limit shows an oversized body without reading all of it. A
             // body of exactly 65536 bytes passes; 65537 fails.
             byte[] puffer = new byte[65537];                  // mehr als das Höchstmaß annehmen, ohne die Antwort ganz zu lesen

@@ -240,8 +240,8 @@ namespace ZenlaLia
 			Rectangle[] f=Felder();
 			g.SmoothingMode=System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
 
-			// The stroke is at least 2 px thick even at small scale. halbeLaenge is half the length of the
-			// centred line.
+			// The stroke is at least 2 px thick even at small scale. halbeLaenge is half the length
+			// of the centred line.
 			float dick=Math.Max(2f,Thema.F(3f));
 			float halbeLaenge=Thema.F(6.5f);
 			for(int i=0;i<f.Length;i++)
